@@ -1,0 +1,12 @@
+using GarraRex.Business;
+
+namespace GarraRex
+{
+    static class Program
+    {
+        static void Main()
+        {
+            MacManager.GetInstance().Process();
+        }
+    }
+}
