@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using LumiSoft.Net.Mail;
 using LumiSoft.Net.IMAP;
 using LumiSoft.Net.MIME;
-using LumiSoft.Net.SMTP.Client;
 using GarraRex.Entity;
 using GarraRex.Core;
 using GarraRex.Core.NetWork;

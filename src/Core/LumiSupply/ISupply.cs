@@ -5,7 +5,6 @@ using GarraRex;
 using GarraRex.Entity;
 using GarraRex.Core.Common.Log4Net;
 using System.Windows.Forms;
-using LumiSoft.Net.SMTP;
 
 namespace GarraRex.Core.LumiSupply
 {
