@@ -236,9 +236,8 @@ namespace LumiSoft.Net.MIME
         {
             get
             {
-                string cs = E.ContentType.Charset;
-                try { if (!string.IsNullOrEmpty(cs)) return ((TextPart)E).GetText(cs); } catch (NotSupportedException) { }
-                return ((TextPart)E).GetText(Entity?.Enc ?? Encoding.UTF8);
+                // decoded from the bytes, so the text keeps its CRLF line ends
+                return (E.ContentType.CharsetEncoding ?? Entity?.Enc ?? Encoding.UTF8).GetString(Data);
             }
         }
 
