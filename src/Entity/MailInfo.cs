@@ -21,20 +21,20 @@ namespace GarraRex.Entity
         /// <summary>
         /// MailMessage的实例化对象.
         /// </summary>
-        private System.Net.Mail.MailMessage mmInfo = new System.Net.Mail.MailMessage();
+        [NonSerialized] private System.Net.Mail.MailMessage mmInfo = new System.Net.Mail.MailMessage();
         /// <summary>
         /// A second message kept next to the first one, used when IsSendTwoMails is set, so that
         /// plain-mail and meeting-mail approval states can go out separately.
         /// </summary>
-        private System.Net.Mail.MailMessage mmInfo2 = new System.Net.Mail.MailMessage();
+        [NonSerialized] private System.Net.Mail.MailMessage mmInfo2 = new System.Net.Mail.MailMessage();
         /// <summary>
         /// WebBrower的实例化对象
         /// </summary>
-        private WebBrowser webBrower;
+        [NonSerialized] private WebBrowser webBrower;
         /// <summary>
         /// WebBrower的实例化对象
         /// </summary>
-        private HtmlDocument htmlDocInWebbrs;
+        [NonSerialized] private HtmlDocument htmlDocInWebbrs;
         /// <summary>
         /// SMPT服务器地址
         /// </summary>
@@ -239,7 +239,7 @@ namespace GarraRex.Entity
         /// properties on that copy leaves this field unchanged, although the MIME object inside is
         /// still shared by reference.
         /// </summary>
-        public MailMessageNeedInfo mail_mess_needInfor;
+        [NonSerialized] public MailMessageNeedInfo mail_mess_needInfor;
 
         /// <summary>
         /// WebBrower的属性.
@@ -520,17 +520,21 @@ namespace GarraRex.Entity
         /// <returns></returns>
         public object Clone()
         {
-            // Deep copy by round-tripping the whole object through BinaryFormatter, so lists such
-            // as AttachMent and the nested reply/forward and to-do objects come back as new
-            // instances rather than shared references. Every field reached from this object has to
-            // be serializable for this to work.
+            // Deep copy by round-tripping the object through BinaryFormatter, so lists such as
+            // AttachMent and the nested reply/forward and to-do objects come back as new instances
+            // rather than shared references. The mail messages, the browser and the MIME body are
+            // not serializable: the copy gets new empty messages, no browser and the same body.
             MemoryStream ms = new MemoryStream();
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(ms, this);
             // Rewind the stream so Deserialize reads from the start of what was just written;
             // without this it would start reading at the end of the stream.
             ms.Position = 0;
-            return (bf.Deserialize(ms));
+            MailInfo copy = (MailInfo)bf.Deserialize(ms);
+            copy.mmInfo = new System.Net.Mail.MailMessage();
+            copy.mmInfo2 = new System.Net.Mail.MailMessage();
+            copy.mail_mess_needInfor = mail_mess_needInfor;
+            return copy;
         }
 
         public string IsInternetSenderWhiteList
@@ -982,6 +986,7 @@ namespace GarraRex.Entity
     /// （REPLIED和FORWARDED两者二者只会有一个返回，不会两个同时返回）记录要设置邮件列表里面某个邮件的（会议邮件或者普通邮件）标识的类，
     /// 该标识可能是REPLIED、也有可能是FORWARDED,以邮件为单位，一个邮件里面可能会有一个标识值
     /// </summary>
+    [Serializable]
     public  class RecordRepliedOrForwardedInfor
     {
         /// <summary>
@@ -1013,6 +1018,7 @@ namespace GarraRex.Entity
     /// <summary>
     /// 记录一个文件夹下要设置标识值的某个邮件中的标识值理由的类。
     /// </summary>
+    [Serializable]
     public class RepliedOrForwardedInforOfAMail{
         /// <summary>
         /// Uid of mail
@@ -1033,6 +1039,7 @@ namespace GarraRex.Entity
     /// <summary>
     /// 待办信息
     /// </summary>
+    [Serializable]
     public class TodolistInfor
     {
         /// <summary>

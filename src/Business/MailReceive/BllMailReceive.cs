@@ -1351,12 +1351,18 @@ namespace GarraRex.Business.MailReceive
                         return m_imapcmd.CmdSetDraftMailSeenStatus(sMID, true);
                     }
                     else
+                    {
+                        MHABMap[sMID].State.RemoveAll(o => o == "Unseen");
                         return m_imapcmd.CmdSetDraftMailSeenStatus(sMID, false);
+                    }
                 }
                 else
                 {
                     if (IsUnseen)
+                    {
+                        MHABMap[sMID].State.RemoveAll(o => o == "\\" + IMAP_t_MsgFlags.Seen);
                         return m_imapcmd.CmdSetMailSeenStatus(sMID, true);
+                    }
                     else
                     {
                         MHABMap[sMID].State.Add("\\" + IMAP_t_MsgFlags.Seen);
@@ -1740,5 +1746,23 @@ namespace GarraRex.Business.MailReceive
         }
 
         #endregion
+
+        /// <summary>
+        /// 取邮件附件（含uuencode正文及winmail.dat中的文件），并由text/calendar填会议信息
+        /// </summary>
+        public Dictionary<string, byte[]> ReceiveAttachments(string sMID)
+        {
+            Dictionary<string, byte[]> dic = new Dictionary<string, byte[]>();
+            Dictionary<string, string> dicNames = new Dictionary<string, string>();
+            if (ReceiveCacheBody(sMID).Mime == null) return dic;
+            foreach (MIME_Entity v in MHABMap[sMID].Mime.Attachments)
+            {
+                ProcessCommonAttment(sMID, dic, dicNames, v);
+            }
+            ProcessMeet(sMID, dic, dicNames);
+            ProcessUUAtt(sMID, dic);
+            ProcessWinmail(sMID, dic);
+            return dic;
+        }
     }
 }

@@ -347,6 +347,8 @@ namespace GarraRex.Core.NetWork
                         mailObj.State.Add("NoAttached");
 
                     }
+                    // A Mime left on the cached head would pass for a received body (see GetBody).
+                    mailObj.Mime = null;
 
                     if (HasSeenFlag)
                     {
@@ -724,6 +726,7 @@ namespace GarraRex.Core.NetWork
                             mhab.FromDisplayName = mm.From[0].DisplayName;
                         }
                     }
+                    mhab.Received = getAddress(mm.To == null ? null : mm.To.ToArray(), "");
 
                     if (mimeh != null)
                     {
@@ -843,12 +846,9 @@ namespace GarraRex.Core.NetWork
                 // 郵件附件會議信息由這個參數來標識
                 if ((mmeh.Name == "Content-Type") && mmeh.ValueToString().Trim().Contains("text/calendar"))
                 {
-                    // MailType is set for each header in turn. The value left afterwards comes
-                    // from the last header checked here, unless the StartTime or X-Notes-Item
-                    // checks below set "Calendar" again later in the order.
                     mhab.MailType = "Calendar";
                 }
-                else
+                else if (mhab.MailType == null)
                 {
                     mhab.MailType = "Mail";
                 }
@@ -2339,7 +2339,7 @@ namespace GarraRex.Core.NetWork
         /// </summary>
         /// <param name="sMID"></param>
         /// <param name="signs"></param>
-        public void CmdSetMailFlags(string sMID, String[] signs)
+        public void CmdSetMailFlags(string sMID, params String[] signs)
         {
             if (string.IsNullOrEmpty(sMID)) throw new ArgumentException("'sMID' is NULL/empty");
 
@@ -2352,7 +2352,7 @@ namespace GarraRex.Core.NetWork
         /// </summary>
         /// <param name="sMID"></param>
         /// <param name="signs"></param>
-        public void CmdDeleteMailFlags(string sMID, string[] signs)
+        public void CmdDeleteMailFlags(string sMID, params string[] signs)
         {
             if (string.IsNullOrEmpty(sMID)) throw new ArgumentException("'sMID' is NULL/empty");
 

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace GarraRex.Core.Common
+{
+    public class AlphaBlendTextBox : TextBox
+    {
+    }
+}
