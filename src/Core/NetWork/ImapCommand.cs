@@ -727,6 +727,8 @@ namespace GarraRex.Core.NetWork
                         }
                     }
                     mhab.Received = getAddress(mm.To == null ? null : mm.To.ToArray(), "");
+                    mhab.CC = getAddress(mm.Cc == null ? null : mm.Cc.ToArray(), "");
+                    mhab.Bcc = getAddress(mm.Bcc == null ? null : mm.Bcc.ToArray(), "");
 
                     if (mimeh != null)
                     {

@@ -139,7 +139,8 @@ namespace LumiSoft.Net.IMAP.Client
             FetchRequest req = new FetchRequest(items.Aggregate(MessageSummaryItems.UniqueId, (a, i) => a | i.Items));
             IEnumerable<IMessageSummary> list = uid ? Uids(seqSet).SelectMany(u => Sel.Fetch(u, req)).ToList() : Sel.Fetch(Indexes(seqSet), req);
             bool whole = items.Any(i => i is IMAP_t_Fetch_i_Rfc822);
-            foreach (IMessageSummary s in list)
+            // unsolicited FETCH responses (flag changes from other sessions) carry only some of the items
+            foreach (IMessageSummary s in list.Where(m => (m.Fields & req.Items) == req.Items))
             {
                 Stream message = null;
                 if (whole)

@@ -25,7 +25,7 @@ namespace LumiSoft.Net.IMAP
 
     public class IMAP_Search_Key_Subject : IMAP_Search_Key
     {
-        public IMAP_Search_Key_Subject(string value) { Query = () => SearchQuery.SubjectContains(value); }
+        public IMAP_Search_Key_Subject(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.SubjectContains(value); }
     }
 
     public class IMAP_Search_Key_Body : IMAP_Search_Key

@@ -49,6 +49,9 @@ namespace LumiSoft.Net.Mail
             set => Set("To", value?.ToString());
         }
 
+        public Mail_t_AddressList Cc { get { var b = Boxes("Cc"); return b == null ? null : new Mail_t_AddressList(b); } }
+        public Mail_t_AddressList Bcc { get { var b = Boxes("Bcc"); return b == null ? null : new Mail_t_AddressList(b); } }
+
         public System.DateTime Date
         {
             get => DateUtils.TryParse(Get("Date") ?? "", out System.DateTimeOffset d) ? d.LocalDateTime : System.DateTime.MinValue;
