@@ -61,9 +61,9 @@ namespace GarraRex.Business.UIControl
             ISupply _supply = null;
             _supply = DecodingSupply.GetInstance();
             Encoding usAscii = null;
-            usAscii = DecodingSupply.GetEncoding("usascii");
-            // The bytes are decoded as US-ASCII so the raw text can be searched for charset
-            // labels.
+            usAscii = DecodingSupply.GetEncoding("iso88591");
+            // The bytes are decoded one char per byte (ISO-8859-1), so the raw text can be searched
+            // for charset labels and 8-bit bodies come back unchanged.
             string tdst = usAscii.GetString(src);
             if (tdst.IndexOf("charset=cp936", StringComparison.OrdinalIgnoreCase) != -1)
             {
