@@ -126,6 +126,8 @@ namespace GarraRex.Core.NetWork
             try
             {
                 this.IMAP_Client.SelectFolder(folderFullPath);
+                // UIDs are per folder: the cached heads of another folder must not answer here.
+                m_lsMHAB.Clear();
                 tag = true;
             }
             catch (Exception ex)
