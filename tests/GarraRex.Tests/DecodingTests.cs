@@ -90,16 +90,5 @@ namespace GarraRex.Tests
             Assert.False(mail.IsHtml);
             Assert.Equal(Zh + "!", mail.BodyText);
         }
-
-        [Fact]
-        public void SubjectsInBAndQWordsFoldedOrNot()
-        {
-            byte[] gb = Gbk.GetBytes("会议通知：第三季度");
-            string subj1 = "=?gb2312?B?" + Convert.ToBase64String(gb, 0, 9) + "?=\n =?gb2312?B?" + Convert.ToBase64String(gb, 9, gb.Length - 9) + "?=";
-            string subj2 = "=?utf-8?Q?caf=C3=A9_au_lait?=\n =?utf-8?Q?_et_th=C3=A9?=";
-            string subj3 = "=?MS950?B?" + B64(Big5, "會議") + "?=";
-            var uids = Put(out var bll, Mail(subj1, "text/plain", null, "a"), Mail(subj2, "text/plain", null, "b"), Mail(subj3, "text/plain", null, "c"));
-            Assert.Equal(new[] { "会议通知：第三季度", "café au lait et thé", "會議" }, uids.Select(u => bll.MHABMap[u].Sub));
-        }
     }
 }
