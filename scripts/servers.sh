@@ -4,7 +4,7 @@ started_mail=; started_sql=
 
 start_servers() {
     if ! (exec 3<>/dev/tcp/127.0.0.1/10993) 2>/dev/null; then
-        bash "$root/mailserver/start.sh" --wipe && started_mail=1
+        bash "$root/mailserver/start.sh" "$@" && started_mail=1
     fi
     if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2>/dev/null; then
         mkdir -p "$root/run/sqldata"

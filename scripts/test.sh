@@ -4,6 +4,6 @@ set -e
 source "$(dirname "$0")/servers.sh"
 cd "$root"
 dotnet build GarraRex.slnx
-start_servers
+start_servers --wipe
 export MONO_IOMAP=all
 xvfb-run -a dotnet test tests/GarraRex.Tests --no-build "$@"
