@@ -95,7 +95,6 @@ namespace LumiSoft.Net.MIME
         internal MIME_b_Multipart Up;
         MIME_b body;
 
-        public MIME_Entity() { E = new MimePart(); E.Headers.Clear(); }
         internal MIME_Entity(MimeEntity e, Encoding enc, MIME_b_Multipart up) { E = e; Enc = enc; Up = up; }
 
         internal static string Str(byte[] b, Encoding fallback)
@@ -126,21 +125,7 @@ namespace LumiSoft.Net.MIME
         public string ContentID { get => Get("Content-ID"); set => Set("Content-ID", value); }
         public string ContentLocation => Get("Content-Location");
 
-        public MIME_b Body
-        {
-            get => body ?? (body = MIME_b.For(this));
-            set
-            {
-                MimeEntity n = value.E;
-                int i = 0;
-                foreach (Header h in E.Headers.Where(h => h.Id != HeaderId.ContentType && h.Id != HeaderId.ContentTransferEncoding).ToList())
-                    n.Headers.Insert(i++, h.Clone());
-                if (Up != null) { var m = (Multipart)Up.E; m[m.IndexOf(E)] = n; }
-                E = n;
-                body = value;
-                value.Entity = this;
-            }
-        }
+        public MIME_b Body => body ?? (body = MIME_b.For(this));
 
         public void ToStream(Stream stream, MIME_Encoding_EncodedWord headerWordEncoder, Encoding headerParmetersCharset)
         {
@@ -163,7 +148,6 @@ namespace LumiSoft.Net.MIME
 
     public class MIME_Message : MIME_Entity
     {
-        public MIME_Message() { }
         internal MIME_Message(MimeEntity e, Encoding enc) : base(e, enc, null) { }
 
         public MIME_Entity[] AllEntities
@@ -230,7 +214,6 @@ namespace LumiSoft.Net.MIME
     public class MIME_b_Text : MIME_b_SinglepartBase
     {
         internal MIME_b_Text() { }
-        public MIME_b_Text(string mediaType) { E = new TextPart(mediaType.Substring(mediaType.IndexOf('/') + 1)); }
 
         public string Text
         {
@@ -239,12 +222,6 @@ namespace LumiSoft.Net.MIME
                 // decoded from the bytes, so the text keeps its CRLF line ends
                 return (E.ContentType.CharsetEncoding ?? Entity?.Enc ?? Encoding.UTF8).GetString(Data);
             }
-        }
-
-        public void SetText(string transferEncoding, Encoding charset, string text)
-        {
-            ((TextPart)E).SetText(charset, text);
-            if (MimeUtils.TryParse(transferEncoding, out ContentEncoding ce)) ((MimePart)E).ContentTransferEncoding = ce;
         }
     }
 
@@ -297,18 +274,5 @@ namespace LumiSoft.Net.MIME
         readonly MIME_b_Multipart owner;
         internal MIME_EntityCollection(MIME_b_Multipart owner) { this.owner = owner; }
         internal void Load(MIME_Entity e) => Items.Add(e);
-
-        protected override void InsertItem(int index, MIME_Entity item)
-        {
-            ((Multipart)owner.E).Insert(index, item.E);
-            item.Up = owner;
-            base.InsertItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            ((Multipart)owner.E).RemoveAt(index);
-            base.RemoveItem(index);
-        }
     }
 }

@@ -12,7 +12,6 @@ namespace LumiSoft.Net.Mail
 {
     public class Mail_Message : MIME_Message
     {
-        public Mail_Message() { }
         Mail_Message(MimeEntity e, Encoding enc) : base(e, enc) { }
 
         public static Mail_Message ParseFromStream(Stream stream) => ParseFromStream(stream, Encoding.UTF8);
@@ -37,26 +36,14 @@ namespace LumiSoft.Net.Mail
         public string AcceptLanguage { get => Get("Accept-Language"); set => Set("Accept-Language", value); }
         public Mail_t_Mailbox Sender => Boxes("Sender")?.FirstOrDefault();
 
-        public Mail_t_MailboxList From
-        {
-            get { var b = Boxes("From"); return b == null ? null : new Mail_t_MailboxList(b); }
-            set => Set("From", value?.ToString());
-        }
+        public Mail_t_MailboxList From { get { var b = Boxes("From"); return b == null ? null : new Mail_t_MailboxList(b); } }
 
-        public Mail_t_AddressList To
-        {
-            get { var b = Boxes("To"); return b == null ? null : new Mail_t_AddressList(b); }
-            set => Set("To", value?.ToString());
-        }
+        public Mail_t_AddressList To { get { var b = Boxes("To"); return b == null ? null : new Mail_t_AddressList(b); } }
 
         public Mail_t_AddressList Cc { get { var b = Boxes("Cc"); return b == null ? null : new Mail_t_AddressList(b); } }
         public Mail_t_AddressList Bcc { get { var b = Boxes("Bcc"); return b == null ? null : new Mail_t_AddressList(b); } }
 
-        public System.DateTime Date
-        {
-            get => DateUtils.TryParse(Get("Date") ?? "", out System.DateTimeOffset d) ? d.LocalDateTime : System.DateTime.MinValue;
-            set => Set("Date", DateUtils.FormatDate(new System.DateTimeOffset(value)));
-        }
+        public System.DateTime Date => DateUtils.TryParse(Get("Date") ?? "", out System.DateTimeOffset d) ? d.LocalDateTime : System.DateTime.MinValue;
 
         string TextOf(string subtype) => AllEntities.Where(e => e.Body is MIME_b_Text && e.E.ContentType.IsMimeType("text", subtype)
             && e.ContentDisposition?.DispositionType != "attachment").Select(e => ((MIME_b_Text)e.Body).Text).FirstOrDefault();
@@ -82,14 +69,12 @@ namespace LumiSoft.Net.Mail
 
     public class Mail_t_AddressList : List<Mail_t_Address>
     {
-        public Mail_t_AddressList() { }
         internal Mail_t_AddressList(IEnumerable<Mail_t_Address> items) : base(items) { }
         public override string ToString() => string.Join(", ", this);
     }
 
     public class Mail_t_MailboxList : List<Mail_t_Mailbox>
     {
-        public Mail_t_MailboxList() { }
         internal Mail_t_MailboxList(IEnumerable<Mail_t_Mailbox> items) : base(items) { }
         public override string ToString() => string.Join(", ", this);
     }
