@@ -251,7 +251,7 @@ namespace LumiSoft.Net.MIME
 
     public class MIME_b_Multipart : MIME_b
     {
-        internal MIME_b_Multipart() { BodyParts = new MIME_EntityCollection(this); }
+        internal MIME_b_Multipart() { BodyParts = new MIME_EntityCollection(); }
 
         public MIME_b_Multipart(MIME_h_ContentType contentType) : this()
         {
@@ -271,8 +271,7 @@ namespace LumiSoft.Net.MIME
 
     public class MIME_EntityCollection : Collection<MIME_Entity>
     {
-        readonly MIME_b_Multipart owner;
-        internal MIME_EntityCollection(MIME_b_Multipart owner) { this.owner = owner; }
+        internal MIME_EntityCollection() { }
         internal void Load(MIME_Entity e) => Items.Add(e);
     }
 }
