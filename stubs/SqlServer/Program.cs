@@ -78,7 +78,6 @@ namespace SqlServer
         class Session
         {
             readonly NetworkStream stream;
-            int packetSize = 4096;
             byte[] tran;
             string bulkTable;
             readonly List<KeyValuePair<string, string>> pending = new List<KeyValuePair<string, string>>();
@@ -116,7 +115,8 @@ namespace SqlServer
                 do
                 {
                     if (!Fill(h)) return null;
-                    if (first) { type = h[0]; status = h[1]; first = false; }
+                    if (h[0] == 6) msg.SetLength(0); // an attention ends a request in the middle: its part is dropped
+                    if (first || h[0] == 6) { type = h[0]; status = h[1]; first = false; }
                     var b = new byte[(h[2] << 8 | h[3]) - 8];
                     if (!Fill(b)) return null;
                     msg.Write(b, 0, b.Length);
@@ -131,20 +131,13 @@ namespace SqlServer
                 return true;
             }
 
-            void Send() // as tabular result packets
+            void Send() // as one tabular result packet: no answer of this stand-in outgrows the smallest packet size
             {
                 byte[] data = outBuf.ToArray();
                 outBuf.SetLength(0);
-                int max = packetSize - 8, id = 1;
-                for (int off = 0; ; off += max)
-                {
-                    int n = Math.Min(max, data.Length - off);
-                    bool last = off + n >= data.Length;
-                    var h = new byte[] { 4, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 51, (byte)id++, 0 };
-                    stream.Write(h, 0, 8);
-                    stream.Write(data, off, n);
-                    if (last) break;
-                }
+                var h = new byte[] { 4, 1, (byte)((data.Length + 8) >> 8), (byte)(data.Length + 8), 0, 51, 1, 0 };
+                stream.Write(h, 0, 8);
+                stream.Write(data, 0, data.Length);
             }
 
             void Handle(int type, byte[] p)
@@ -155,7 +148,7 @@ namespace SqlServer
                         w.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 13, 0, 0, 0, 0, 0, 2 });
                         break;
                     case 0x10: // login7
-                        packetSize = BitConverter.ToInt32(p, 8);
+                        int packetSize = BitConverter.ToInt32(p, 8);
                         string db = Encoding.Unicode.GetString(p, BitConverter.ToUInt16(p, 68), 2 * BitConverter.ToUInt16(p, 70));
                         Token(0xAD, t => { t.Write((byte)1); t.Write(new byte[] { 0x74, 0, 0, 4 }); BVarChar(t, "SqlServer stand-in"); t.Write(new byte[] { 13, 0, 0, 0 }); });
                         EnvChange(1, Var(db), Var("master"));
@@ -257,8 +250,7 @@ namespace SqlServer
                 {
                     int type = p[pos + 6];
                     pos += 7;
-                    if (type == 0x26 || type == 0x6F) pos += 1;
-                    else if (type == 0xE7) pos += 7;
+                    if (type == 0xE7) pos += 7;
                     else if (type != 0x38 && type != 0x3D) throw new Exception("column type 0x" + type.ToString("X2") + " is not supported by this stand-in");
                     cols.Add(Tuple.Create(Encoding.Unicode.GetString(p, pos + 1, 2 * p[pos]), type));
                     pos += 1 + 2 * p[pos];
@@ -271,20 +263,17 @@ namespace SqlServer
                     foreach (var c in cols) row[c.Item1] = ReadValue(p, ref pos, c.Item2);
                     rows.Add(string.Join("\t", Tables[bulkTable].Select(c => row.TryGetValue(c.Name, out string v) ? v : "")));
                 }
-                if (tran != null) pending.AddRange(rows.Select(r => new KeyValuePair<string, string>(bulkTable, r)));
-                else Append(bulkTable, rows);
+                pending.AddRange(rows.Select(r => new KeyValuePair<string, string>(bulkTable, r)));
                 Done(0x10, rows.Count);
             }
 
             static string ReadValue(byte[] p, ref int pos, int type)
             {
-                int n = type == 0x38 ? 4 : type == 0x3D ? 8 : type == 0xE7 ? BitConverter.ToUInt16(p, pos) : p[pos];
-                if (type == 0x26 || type == 0x6F) pos++;
-                else if (type == 0xE7) pos += 2;
-                if (n == 0 || n == 0xFFFF && type == 0xE7) return "";
+                int n = type == 0x38 ? 4 : type == 0x3D ? 8 : BitConverter.ToUInt16(p, pos);
+                if (type == 0xE7) pos += 2;
                 string v = type == 0xE7 ? Encoding.Unicode.GetString(p, pos, n)
-                    : type == 0x3D || type == 0x6F ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(p, pos)).AddMilliseconds(BitConverter.ToUInt32(p, pos + 4) * 10 / 3.0).ToString("yyyy-MM-dd HH:mm:ss.fff")
-                    : n == 8 ? BitConverter.ToInt64(p, pos).ToString() : n == 4 ? BitConverter.ToInt32(p, pos).ToString() : n == 2 ? BitConverter.ToInt16(p, pos).ToString() : p[pos].ToString();
+                    : type == 0x3D ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(p, pos)).AddMilliseconds(BitConverter.ToUInt32(p, pos + 4) * 10 / 3.0).ToString("yyyy-MM-dd HH:mm:ss.fff")
+                    : BitConverter.ToInt32(p, pos).ToString();
                 pos += n;
                 return v;
             }
@@ -298,7 +287,7 @@ namespace SqlServer
                     w.Write(0);
                     w.Write((ushort)((c.Nullable ? 1 : 0) | 8));
                     if (c.Type == "int") w.Write(c.Nullable ? new byte[] { 0x26, 4 } : new byte[] { 0x38 });
-                    else if (c.Type == "datetime") w.Write(c.Nullable ? new byte[] { 0x6F, 8 } : new byte[] { 0x3D });
+                    else if (c.Type == "datetime") w.Write((byte)0x3D);
                     else if (c.Type == "varbinary") { w.Write((byte)0xA5); w.Write((ushort)c.Size); }
                     else { w.Write((byte)0xE7); w.Write((ushort)(2 * c.Size)); w.Write(Collation); }
                     BVarChar(w, c.Name);

@@ -117,8 +117,10 @@ namespace GarraRex.Tests
         [Fact]
         public void FailedLoad_LeavesNothing()
         {
-            string[] tooLong = { "3", tag + new string('S', 50), "00E04C000003", "00E04C100003" };
-            string name = Save(Xlsx.Make(("32", new[] { Head, Row(1, "00E04C000001", "00E04C100001"), Row(2, "00E04C000002", "00E04C100002"), tooLong })));
+            // the client sends the first rows before it finds the long serial of row 151 and stops the load
+            var rows = new[] { Head }.Concat(Enumerable.Range(1, 200).Select(i => Row(i, "00E04C" + i.ToString("X6"), "00E04D" + i.ToString("X6")))).ToArray();
+            rows[151][1] = tag + new string('S', 50);
+            string name = Save(Xlsx.Make(("32", rows)));
 
             MacManager.GetInstance().GetFileAndReadMacInsertIntoDB(new List<string> { name });
 
