@@ -17,11 +17,11 @@ namespace EAGetMail
         {
         }
 
-        // The flag changes nothing here.
+        // Every file inside, attachments and inline ones alike, not the message body. The flag changes nothing here.
         public static Attachment[] ParseTNEF(byte[] data, bool flag)
         {
             TnefPart tnef = new TnefPart { Content = new MimeContent(new MemoryStream(data)) };
-            return tnef.ExtractAttachments().OfType<MimePart>().Where(p => p.IsAttachment).Select(p => new Attachment(p)).ToArray();
+            return tnef.ExtractAttachments().OfType<MimePart>().Where(p => p.FileName != null).Select(p => new Attachment(p)).ToArray();
         }
 
         // The flag changes nothing here.

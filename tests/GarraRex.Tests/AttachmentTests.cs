@@ -49,7 +49,8 @@ namespace GarraRex.Tests
             Assert.Equal(Pdf, File(files, "report.pdf"));
         }
 
-        // MS-OXTNEF: signature, key, then attributes (level, id, length, data, checksum).
+        // MS-OXTNEF: signature, key, then attributes (level, id, length, data, checksum). A .png is an inline
+        // picture: its attAttachment properties hold PidTagAttachFlags = afRenderedInBody.
         static byte[] Tnef(params string[] names)
         {
             var ms = new MemoryStream();
@@ -67,6 +68,7 @@ namespace GarraRex.Tests
                 Attr(2, 0x00069002, new byte[] { 1, 0, 255, 255, 255, 255, 255, 255, 255, 255, 0, 0, 0, 0 });
                 Attr(2, 0x00018010, Encoding.ASCII.GetBytes(n + "\0"));
                 Attr(2, 0x0006800F, n.EndsWith(".pdf") ? Pdf : Txt);
+                if (n.EndsWith(".png")) Attr(2, 0x00069005, new byte[] { 1, 0, 0, 0, 3, 0, 0x14, 0x37, 4, 0, 0, 0 });
             }
             return ms.ToArray();
         }
@@ -75,9 +77,10 @@ namespace GarraRex.Tests
         public void WinmailDatIsReplacedByTheFilesInside()
         {
             var files = Receive(Mixed(Part("application/ms-tnef; name=\"winmail.dat\"",
-                "Content-Disposition: attachment; filename=\"winmail.dat\"\n", Tnef("notes.txt", "plan.pdf"))), out _);
-            Assert.Equal(2, files.Count);
+                "Content-Disposition: attachment; filename=\"winmail.dat\"\n", Tnef("notes.txt", "plan.pdf", "logo.png"))), out _);
+            Assert.Equal(3, files.Count);
             Assert.Equal(Txt, File(files, "notes.txt"));
+            Assert.Equal(Txt, File(files, "logo.png"));
             Assert.Equal(Pdf, File(files, "plan.pdf"));
         }
 

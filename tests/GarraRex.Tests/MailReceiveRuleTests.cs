@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using GarraRex.Core.Common.ConstData;
+using LumiSoft.Net.IMAP.Client;
 using LumiSoft.Net.Mail;
 using MailKit;
 using Xunit;
@@ -16,6 +17,7 @@ namespace GarraRex.Tests
         // slots: from|to|subject|body|since|before|larger|smaller|unseen; "0" leaves the last three unset
         [Theory]
         [InlineData("kiwi", "B")]
+        [InlineData("", "AB")]
         [InlineData("alice|||hello|||0|0|0", "A")]
         [InlineData("|carol|banana||||0|0|0", "B")]
         [InlineData("|||||2000-01-01|0|0|0", "")]
@@ -128,6 +130,8 @@ namespace GarraRex.Tests
             Assert.Equal(new HashSet<string> { "NoAttached" }, Flags(f, marked));
             Assert.Contains("Attached", bll.MHABMap[flagged].State);
             Assert.Empty(Flags(f, flagged));
+            // a sequence number past the folder's count is refused, as the server refuses it
+            Assert.Throws<IMAP_ClientException>(() => bll.ReceiveHead(4, 5));
         }
 
         [Fact]

@@ -130,6 +130,8 @@ namespace LumiSoft.Net.IMAP.Client
         IList<int> Indexes(IMAP_t_SeqSet set)
         {
             uint n = (uint)Sel.Count;
+            // only "*" stands for the last mail: a number past it is refused, as the server answers BAD
+            if (set.Ranges.Any(r => r.Any(v => v > n && v != uint.MaxValue))) throw new IMAP_ClientException("Invalid messageset", null);
             return Enumerable.Range(1, (int)n).Where(i => set.Ranges.Any(r => i >= Math.Min(r[0], n) && i <= Math.Min(r[1], n))).Select(i => i - 1).ToList();
         }
 

@@ -30,17 +30,17 @@ namespace LumiSoft.Net.IMAP
 
     public class IMAP_Search_Key_Body : IMAP_Search_Key
     {
-        public IMAP_Search_Key_Body(string value) { Query = () => SearchQuery.BodyContains(value); }
+        public IMAP_Search_Key_Body(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.BodyContains(value); }
     }
 
     public class IMAP_Search_Key_From : IMAP_Search_Key
     {
-        public IMAP_Search_Key_From(string value) { Query = () => SearchQuery.FromContains(value); }
+        public IMAP_Search_Key_From(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.FromContains(value); }
     }
 
     public class IMAP_Search_Key_To : IMAP_Search_Key
     {
-        public IMAP_Search_Key_To(string value) { Query = () => SearchQuery.ToContains(value); }
+        public IMAP_Search_Key_To(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.ToContains(value); }
     }
 
     public class IMAP_Search_Key_Since : IMAP_Search_Key
