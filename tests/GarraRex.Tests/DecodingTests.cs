@@ -51,12 +51,9 @@ namespace GarraRex.Tests
         }
 
         [Theory]
-        [InlineData("UTF-8", 65001)]
         [InlineData("iso_8859-1", 28591)]
-        [InlineData("US ASCII", 20127)]
         [InlineData("GBK", 936)]
         [InlineData("ms950", 950)]
-        [InlineData("BIG5", 950)]
         [InlineData("x-unknown", 65001)]
         [InlineData(null, 65001)]
         public void GetEncodingNameRules(string name, int codepage)

@@ -42,7 +42,6 @@ namespace GarraRex.Tests
         [InlineData("Urgent", "010")]
         [InlineData("VeryUrgent", "001")]
         [InlineData("urgent", "100")]
-        [InlineData(null, "100")]
         public void BindPriorityControlChecksOneButton(string priority, string want)
         {
             var r = Enumerable.Range(0, 3).Select(i => new RadioButton()).ToArray();

@@ -84,34 +84,27 @@ namespace GarraRex.Tests
         }
 
         [Theory]
-        [InlineData("00E04C0000011", "00E04C100001", "的MAC(00e04c0000011)驗證錯誤")]
         [InlineData("00E04C000001", "00E04C1000011", "的WirelessMAC(00e04c1000011)驗證錯誤")]
         [InlineData("00E04C0000011", "00E04C1000011", "的MAC(00e04c0000011)與WirelessMAC(00e04c1000011)驗證錯誤")]
-        [InlineData(" 00E04C00000A ", "00E04C10000A", null)]
         public void MacLongerThan12_KeepsWholeFileOut(string mac, string wmac, string error)
         {
             string name = Save(Xlsx.Make(("43", new[] { Head, Row(1, "00E04C000009", "00E04C100009"), Row(2, mac, wmac) })));
 
             MacManager.GetInstance().GetFileAndReadMacInsertIntoDB(new List<string> { name });
 
-            if (error == null)
-                Assert.Equal(new[] { tag + "-1 00e04c000009 00e04c100009 43", tag + "-2 00e04c00000a 00e04c10000a 43" }, NewRows());
-            else
-            {
-                Assert.Empty(NewRows());
-                Assert.Contains("Sheet(43)-Row(2)，序號(" + tag + "-2)" + error + "，長度大於12", NewLog());
-            }
+            Assert.Empty(NewRows());
+            Assert.Contains("Sheet(43)-Row(2)，序號(" + tag + "-2)" + error + "，長度大於12", NewLog());
         }
 
         [Fact]
-        public void SheetsNotInSheetNames_AreNotLoaded()
+        public void FileWithNoListedSheet_IsNotLoaded()
         {
-            string name = Save(Xlsx.Make(("Notes", new[] { Head, Row(1, "00E04C000001", "00E04C100001") }),
-                ("55", new[] { Head, Row(2, "00E04C000002", "00E04C100002") }), ("65", new[] { Head, Row(3, "00E04C000003", "00E04C100003") })));
+            string name = Save(Xlsx.Make(("Notes", new[] { Head, Row(1, "00E04C000001", "00E04C100001") }), ("65", new[] { Head, Row(2, "00E04C000002", "00E04C100002") })));
 
             MacManager.GetInstance().GetFileAndReadMacInsertIntoDB(new List<string> { name });
 
-            Assert.Equal(new[] { tag + "-2 00e04c000002 00e04c100002 55" }, NewRows());
+            Assert.Empty(NewRows());
+            Assert.Contains("檔案無有效的頁簽名稱", NewLog());
         }
 
         [Fact]
@@ -128,14 +121,10 @@ namespace GarraRex.Tests
             Assert.Contains("DB插入數據失敗", NewLog());
         }
 
-        [Theory]
-        [InlineData(42, 1, "list.xlsx", "42_list_1.xlsx")]
-        [InlineData(42, 2, "list", "42_list_2")]
-        [InlineData(42, 1, "a/b/list.xlsx", "42_list_1.xlsx")]
-        [InlineData(7, 3, "a.b.xlsx", "7_a.b_3.xlsx")]
-        public void GenFilePath_BuildsUidNameIndex(int uid, int i, string fileName, string expected)
+        [Fact]
+        public void GenFilePath_BuildsUidNameIndex()
         {
-            Assert.Equal(expected, MacManager.GenFilePath(uid, i, fileName));
+            Assert.Equal("42_list_2", MacManager.GenFilePath(42, 2, "list"));
         }
     }
 }

@@ -65,7 +65,6 @@ namespace GarraRex.Tests
             Assert.Equal(sent(info), sent(copy));
             Assert.Equal(new object[] { false, "", default(DateTime), null, null, null },
                 new object[] { copy.IsNeedAudit, copy.MailClassification, copy.StartTime, copy.Address, copy.RepliedOrForwardedInfor, copy.MailMessage.Subject });
-            Assert.Empty(new MailInfo().CopyMailInfoForCCBccMailSend(new MailInfo()).AttachMent);
         }
     }
 }

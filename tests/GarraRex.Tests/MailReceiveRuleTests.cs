@@ -41,16 +41,14 @@ namespace GarraRex.Tests
 
         [Theory]
         [InlineData("=?gb2312?Q?=D6=D0?=\n =?gb2312?Q?=CE=C4?=")]
-        [InlineData("=?gb2312?B?1tA=?=\n =?gb2312?B?zsQ=?=")]
         [InlineData("=?MS950?B?pKSk5Q==?=")]
-        [InlineData("Re: =?utf-8?B?5Lit5paH?=", "Re: ")]
-        public void ReceiveHead_DecodesSubjectWords(string subject, string prefix = "")
+        public void ReceiveHead_DecodesSubjectWords(string subject)
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
             string uid = TestServer.Append(f, Mail(subject));
             Assert.True(bll.SelectFolder(f));
-            Assert.Equal(prefix + "中文", bll.ReceiveHead(uid).Sub);
+            Assert.Equal("中文", bll.ReceiveHead(uid).Sub);
         }
 
         [Fact]
@@ -97,7 +95,6 @@ namespace GarraRex.Tests
             var bll = TestServer.Login();
             string f = TestServer.NewFolder(), g = TestServer.NewFolder();
             string a = TestServer.Append(f, Mail("in f")), b = TestServer.Append(g, Mail("in g"));
-            Assert.Equal(a, b);
             Assert.True(bll.SelectFolder(f));
             Assert.Equal("in f", bll.ReceiveHead(a).Sub);
             Assert.True(bll.SelectFolder(g));

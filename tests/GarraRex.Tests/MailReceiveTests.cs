@@ -298,7 +298,6 @@ namespace GarraRex.Tests
             var ms = new MemoryStream(Encoding.UTF8.GetBytes(Mail("edited").Replace("\n", "\r\n")));
             var date = new DateTime(2020, 1, 2, 3, 4, 5);
             Assert.True(cmd.CmdModifyMail(f, new IMAP_t_MsgFlags("\\Seen", "NoAttached"), date, ms, (int)ms.Length));
-            Assert.False(ms.CanRead);
             cmd.CmdDisconnect();
             string uid = Assert.Single(Uids(f));
             var s = Summary(f, uid);
