@@ -9,6 +9,9 @@ namespace LumiSoft.Net.IMAP
     public abstract class IMAP_Search_Key
     {
         internal Func<SearchQuery> Query;
+
+        // An empty value matches every mail, as the server answers it.
+        internal static Func<SearchQuery> Contains(string value, Func<string, SearchQuery> query) => () => string.IsNullOrEmpty(value) ? SearchQuery.All : query(value);
     }
 
     public class IMAP_Search_Key_Group : IMAP_Search_Key
@@ -25,22 +28,22 @@ namespace LumiSoft.Net.IMAP
 
     public class IMAP_Search_Key_Subject : IMAP_Search_Key
     {
-        public IMAP_Search_Key_Subject(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.SubjectContains(value); }
+        public IMAP_Search_Key_Subject(string value) { Query = Contains(value, SearchQuery.SubjectContains); }
     }
 
     public class IMAP_Search_Key_Body : IMAP_Search_Key
     {
-        public IMAP_Search_Key_Body(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.BodyContains(value); }
+        public IMAP_Search_Key_Body(string value) { Query = Contains(value, SearchQuery.BodyContains); }
     }
 
     public class IMAP_Search_Key_From : IMAP_Search_Key
     {
-        public IMAP_Search_Key_From(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.FromContains(value); }
+        public IMAP_Search_Key_From(string value) { Query = Contains(value, SearchQuery.FromContains); }
     }
 
     public class IMAP_Search_Key_To : IMAP_Search_Key
     {
-        public IMAP_Search_Key_To(string value) { Query = () => string.IsNullOrEmpty(value) ? SearchQuery.All : SearchQuery.ToContains(value); }
+        public IMAP_Search_Key_To(string value) { Query = Contains(value, SearchQuery.ToContains); }
     }
 
     public class IMAP_Search_Key_Since : IMAP_Search_Key
