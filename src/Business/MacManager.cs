@@ -46,6 +46,7 @@ namespace GarraRex.Business
 
         public void Process()
         {
+            ImapCommand cmdSN = new ImapCommand();
             try
             {
                 Console.WriteLine("登入郵件服務器");
@@ -54,14 +55,14 @@ namespace GarraRex.Business
                 string ServerIP = AppConfig.ServerIP;
                 int ServerPort = AppConfig.ServerPort;
 
-                ImapCommand cmdSN = new ImapCommand();
                 cmdSN.CmdConnect(ServerIP, ServerPort);
                 bool b = cmdSN.CmdLogOn(AppConfig.UserName, AppConfig.PassWord);
-                // A failed login is only logged. Processing goes on, and the search that follows
-                // runs on the connection that was not logged in.
+                // A failed login is logged and ends the run.
                 if (!b)
                 {
                     ErrorLog.GetInstance("GetAttFromMail").Write("登入SN郵箱失敗 : " + AppConfig.UserName, (int)ErrorLogModules.GetAttFromMail);
+                    cmdSN.CmdDisconnect();
+                    return;
                 }
 
                 DateTime dtNow = DateTime.Now.Date;
@@ -126,6 +127,7 @@ namespace GarraRex.Business
             catch (Exception err)
             {
                 ErrorLog.GetInstance("GetAttFromMail").Write(err.Message + "\r\n" + err.StackTrace, (int)ErrorLogModules.GetAttFromMail);
+                if (cmdSN.IMAP_Client.IsConnected) cmdSN.CmdDisconnect();
             }
         }
 
@@ -215,15 +217,15 @@ namespace GarraRex.Business
                                 sheetname = s;
                                 try
                                 {
-                                    // A sheet with no size mapping keeps TVsize from the sheet
-                                    // before, or 0 for the first sheet, because the error is only
-                                    // logged.
+                                    // A sheet with no size mapping fails the whole file: the
+                                    // error is logged and passed on to the file's catch below.
                                     TVsize = Convert.ToInt32(TVSizeKeys[s]);
                                 }
                                 catch (Exception ex1)
                                 {
                                     Console.WriteLine(string.Format("轉換頁簽名稱為電視尺寸失敗 : {0}", ex1.Message));
                                     ErrorLog.GetInstance("GetAttFromMail").Write("轉換頁簽名稱為電視尺寸失敗 : " + ex1.Message + "\r\n" + ex1.StackTrace, (int)ErrorLogModules.GetAttFromMail);
+                                    throw;
                                 }
 
                                 Console.WriteLine(string.Format("由檔案{0}讀取{1}數據", item, s));
@@ -331,6 +333,8 @@ namespace GarraRex.Business
             {
                 ErrorLog.GetInstance("GetAttFromMail").Write("整理數據失敗 : " + err.Message + "\r\n" + err.StackTrace, (int)ErrorLogModules.GetAttFromMail);
                 Console.WriteLine("整理數據失敗 : " + err.Message);
+                // Counts as an invalid value, so no row of this file is inserted.
+                errMsgList.Add(string.Format("Sheet({0})整理數據失敗 : {1}", SheetNames, err.Message));
             }
         }
 

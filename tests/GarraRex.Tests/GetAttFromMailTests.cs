@@ -97,6 +97,18 @@ namespace GarraRex.Tests
         }
 
         [Fact]
+        public void SheetThatCannotBeRead_KeepsWholeFileOut()
+        {
+            // sheet 43 has no WirelessMAC column, so its rows cannot be read; sheet 32's valid rows stay out too
+            string name = Save(Xlsx.Make(("32", new[] { Head, Row(1, "00E04C000001", "00E04C100001") }), ("43", new[] { Head.Take(3).ToArray(), Row(2, "00E04C000002", "x").Take(3).ToArray() })));
+
+            MacManager.GetInstance().GetFileAndReadMacInsertIntoDB(new List<string> { name });
+
+            Assert.Empty(NewRows());
+            Assert.Contains("Sheet(43)整理數據失敗", NewLog());
+        }
+
+        [Fact]
         public void FileWithNoListedSheet_IsNotLoaded()
         {
             string name = Save(Xlsx.Make(("Notes", new[] { Head, Row(1, "00E04C000001", "00E04C100001") }), ("65", new[] { Head, Row(2, "00E04C000002", "00E04C100002") })));
