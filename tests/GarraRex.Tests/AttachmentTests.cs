@@ -113,22 +113,25 @@ namespace GarraRex.Tests
             Assert.DoesNotContain("\nend", mail.BodyText);
         }
 
-        [Fact]
-        public void InvitationFillsTheMeetingFields()
+        [Theory]
+        [InlineData("CLASS:PUBLIC\n")]
+        [InlineData("")]
+        public void InvitationFillsTheMeetingFields(string classLine)
         {
             string ics = "BEGIN:VCALENDAR\nVERSION:2.0\nMETHOD:REQUEST\nBEGIN:VEVENT\n" +
                 "ATTENDEE;ROLE=REQ-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE;CN=Bob:mailto:bob@example.com\n" +
                 // a folded line (75 characters and more) is joined with the next before it is read
                 "ATTENDEE;ROLE=OPT-PARTICIPANT;PARTSTAT=NEEDS-ACTION;RSVP=TRUE;CN=Carol Lo:ma\n ilto:carol@example.com\n" +
-                "CLASS:PUBLIC\nDTSTART:20261215T020000Z\nDTEND:20261215T030000Z\nLOCATION:Room 301\nSTATUS:CONFIRMED\n" +
+                classLine + "DTSTART:20261215T020000Z\nDTEND:20261215T030000Z\nLOCATION:Room 301\nSTATUS:CONFIRMED\n" +
                 "ORGANIZER;CN=Alice:mailto:alice@example.com\nUID:j12-meeting-0001\nSEQUENCE:2\n" +
-                "DESCRIPTION:Quarterly review\nSUMMARY:Review meeting\nEND:VEVENT\nEND:VCALENDAR\n";
+                "DESCRIPTION:Quarterly review\n of the plan\nSUMMARY:Review meeting\nEND:VEVENT\nEND:VCALENDAR\n";
             var files = Receive(Head("multipart/alternative; boundary=\"B\"") + "--B\nContent-Type: text/plain\n\nReview meeting\n" +
                 "--B\nContent-Type: text/calendar; charset=utf-8; method=REQUEST\n\n" + ics + "--B--\n", out MailHeaderAndBody m);
             Assert.Empty(files);
             Assert.Equal(new[] { "REQUEST", "j12-meeting-0001", "20261215T020000Z", "20261215T030000Z", "Room 301", "CONFIRMED", "Review meeting", "2", "alice@example.com" },
                 new[] { m.MeetingType, m.MeetingUID, m.MeetingStartTime, m.MeetingEndTime, m.MeetingLocation, m.MeetingStatus, m.MeetingSummary, m.MeetingSequence, m.MeetingOrgnizer });
-            Assert.Equal("Quarterly review", m.MeetingDescription.Trim());
+            Assert.StartsWith("Quarterly review", m.MeetingDescription);
+            Assert.Contains("of the plan", m.MeetingDescription);
             var attendees = (IDictionary)typeof(MailHeaderAndBody).GetProperty("MeetingAttendee", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m);
             Assert.Equal(new[] { "bob@example.com", "carol@example.com" }, attendees.Keys.Cast<string>().OrderBy(k => k));
         }

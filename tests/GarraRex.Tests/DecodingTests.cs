@@ -72,20 +72,29 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void DecodingMimeAgainPrefersHtmlAndDecodesMislabelledBase64()
+        public void DecodingMimeAgainPrefersHtmlAndDecodesEachTransferEncoding()
         {
             var supply = DecodingSupply.GetInstance();
             var mail = new MailHeaderAndBody();
             supply.DecodingMimeAgain(mail, Mail_Message.ParseFromByte(Mail("x", "multipart/alternative; boundary=\"B\"", null,
-                "--B\nContent-Type: text/plain; charset=big5\n\n" + B64(Big5, Tw) + "\n--B\nContent-Type: text/html; charset=big5\n\n" +
-                B64(Big5, "<p>" + Tw + "</p>") + "\n--B--")));
+                "--B\nContent-Type: text/plain; charset=big5\nContent-Transfer-Encoding: base64\n\n" + B64(Big5, Tw) +
+                "\n--B\nContent-Type: text/html; charset=big5\nContent-Transfer-Encoding: base64\n\n" + B64(Big5, "<p>" + Tw + "</p>") + "\n--B--")));
             Assert.True(mail.IsHtml);
             Assert.Equal("<p>" + Tw + "</p>", mail.BodyText);
 
             mail = new MailHeaderAndBody();
-            supply.DecodingMimeAgain(mail, Mail_Message.ParseFromByte(Mail("x", "text/plain; charset=gbk", null, B64(Gbk, Zh + "!").TrimEnd('='))));
+            supply.DecodingMimeAgain(mail, Mail_Message.ParseFromByte(Mail("x", "text/plain; charset=gbk", "base64", B64(Gbk, Zh + "!").TrimEnd('='))));
             Assert.False(mail.IsHtml);
             Assert.Equal(Zh + "!", mail.BodyText);
+
+            mail = new MailHeaderAndBody();
+            supply.DecodingMimeAgain(mail, Mail_Message.ParseFromByte(Mail("x", "text/html; charset=utf-8", "quoted-printable", "<p>caf=C3=A9 =3D ok</p>")));
+            Assert.Equal("<p>café = ok</p>", mail.BodyText.Trim());
+
+            // plain text that happens to be valid base64 stays as it is
+            mail = new MailHeaderAndBody();
+            supply.DecodingMimeAgain(mail, Mail_Message.ParseFromByte(Mail("x", "text/plain; charset=utf-8", "7bit", "test")));
+            Assert.Equal("test", mail.BodyText.Trim());
         }
     }
 }

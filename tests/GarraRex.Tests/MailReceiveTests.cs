@@ -194,6 +194,8 @@ namespace GarraRex.Tests
             string gb = TestServer.Append(f, Mail("gb", Part("text/plain", "cp936", 936, "简体中文正文")));
             string big5 = TestServer.Append(f, Mail("big5", Part("text/html", "big5", 950, "<html><body>繁體中文正文</body></html>")));
             string plain = TestServer.Append(f, Mail("plain", "Content-Type: text/plain; charset=utf-8\n", "plain text"));
+            // this sender's mails are parsed a second time from the same stream
+            string cz = TestServer.Append(f, Mail("cz", "Message-ID: <j6@example.com>\n", "rebuilt body", from: "x@dalbero.cz"));
             Assert.True(bll.SelectFolder(f));
 
             Assert.Contains("<FONT size=3>中文正文", bll.GetBody(html, true));
@@ -205,6 +207,13 @@ namespace GarraRex.Tests
             Assert.Equal("plain text", mp.BodyText.Trim());
             Assert.NotNull(mp.Mime);
             Assert.Same(bll.MHABMap[plain], new BllMaillBase().GetMailHeaderAndBody(plain));
+            Assert.Equal("rebuilt body", bll.ReceiveCacheBody(cz).BodyText.Trim());
+
+            // an account that is not the current one gets the folder into its own cache with the body
+            var other = Login(cacheType);
+            Core.Common.StaticVariable.s_bllmrCurr = bll;
+            Assert.True(other.SelectFolder(f));
+            Assert.Contains("简体中文正文", other.ReceiveBody(gb).BodyText);
         }
 
         [Fact]

@@ -148,7 +148,7 @@ namespace GarraRex.Business.MailReceive
             m_NewBllMailReceive.PassWord = bllMailReceive.PassWord;
             if (m_NewBllMailReceive.Connect())
             {
-                if (!m_NewBllMailReceive.Login()) { throw new Exception("不能认证"); }
+                if (!m_NewBllMailReceive.Login()) { m_NewBllMailReceive.Disconnect(); throw new Exception("不能认证"); }
             }
             else
             {
@@ -609,7 +609,7 @@ namespace GarraRex.Business.MailReceive
                 foreach (string s in sp)
                 {
                     string ss = s.Replace("<br>", "").Replace("\r\n", "").Trim().Replace("</body></html>", "");
-                    string[] sss = ss.Split('=');
+                    string[] sss = ss.Split(new char[] { '=' }, 2);
                     if (sss.Length > 1)
                     {
                         switch (sss[0].Trim())
@@ -958,6 +958,9 @@ namespace GarraRex.Business.MailReceive
                 laststartindex = vcStr.IndexOf("CLASS:");
                 if (lastvc > 0)
                 {
+                    // Without a CLASS line after them, the attendees end with the last ATTENDEE's
+                    // line and its folded continuations.
+                    if (laststartindex < lastvc) laststartindex = new Regex("\r\n(?! )").Match(vcStr, vcStr.LastIndexOf("ATTENDEE;")).Index;
                     attendeeStr = vcStr.Substring(lastvc, laststartindex - lastvc).Replace("\r\n", "").Replace("ATTENDEE;", "\r\nATTENDEE;");
                     items = attendeeStr.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
@@ -1264,6 +1267,8 @@ namespace GarraRex.Business.MailReceive
                         eml_filename = eml_filename + ".eml";
                     }
                     eml_filename = PublicMethod.GetRecivedFileName(eml_filename);
+                    dic.Remove(key);
+                    key = PublicMethod.GetOverlengthFileName(System.Guid.NewGuid().ToString() + "_" + eml_filename, 140);
                     MIME_EncodedWordEncoding type = MIME_EncodedWordEncoding.NONE;
                     MIME_Encoding_EncodedWord EncoderB = new MIME_Encoding_EncodedWord(type, Encoding.UTF8);
 
@@ -1641,6 +1646,7 @@ namespace GarraRex.Business.MailReceive
 
                 for (int i = 0; i < saveCount; i++)
                 {
+                    ms.Position = 0;
                     if (m_imapcmd.CmdStoreMail(folder, ms, c, MailSaveType.Draft))
                     {
                         saveFlag = true;

@@ -89,7 +89,7 @@ namespace GarraRex.Business.MailReceive
                 //内存中没有则添加
                 if (mib == null)
                 {
-                    imd = m_cacheMail[folder];
+                    imd = this[folder] ?? Add(folder);
                     imd.Add(sMID, homb);
                     mib = homb;
                 }

@@ -62,10 +62,10 @@ namespace GarraRex.Business.UIControl
 
                 fromLable.Text = from;
             }
-            // The check passes if MailCc is set, but only CC is shown, so CC may be null here.
+            // CC is shown, or MailCc when CC is empty.
             if ((mtab != null) && ((!string.IsNullOrEmpty(mtab.CC)) || (!string.IsNullOrEmpty(mtab.MailCc))))
             {
-                cc = mtab.CC;
+                cc = string.IsNullOrEmpty(mtab.CC) ? mtab.MailCc : mtab.CC;
                 cc = (new PublicMethod()).ReplaceAllDoublQuotationMarksContent(cc);
                 cc = PublicMethod.ExtractMailAddressFromOuter(cc);
 

@@ -68,11 +68,12 @@ namespace GarraRex.Core.Common
                     winMail.LstAttatchemnt.Add(winAttatchemnt);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed parse gives null, so the caller keeps the winmail.dat as it came.
+                Log4Net.Log.Error(ex.Message + ex.StackTrace);
+                winMail = null;
             }
-            // Any parse failure is swallowed, and whatever was collected before the failure is
-            // still returned.
             return winMail;
         }
 
@@ -104,8 +105,9 @@ namespace GarraRex.Core.Common
                 // collect the files inside winmail.dat attachments
                 ProcessAttachment(oMail, winMail);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log4Net.Log.Error(ex.Message + ex.StackTrace);
             }
 
             // Returns null if loading or ProcessContent throws. If only ProcessAttachment throws,

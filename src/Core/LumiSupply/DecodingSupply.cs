@@ -66,7 +66,9 @@ namespace GarraRex.Core.LumiSupply
 								encoding = GetEncoding(encodingName);
 								encodingName = encoding.BodyName;
 
-								htmlStr = CheckErrorCode(encoding, textEntity.EncodedData);
+								// Only a base64 part is read from its encoded text; any other part
+								// is taken as its transfer encoding decodes it.
+								htmlStr = entity.ContentTransferEncoding == "base64" ? CheckErrorCode(encoding, textEntity.EncodedData) : encoding.GetString(textEntity.Data);
 								retStr = htmlStr;
 							}
 						}
@@ -81,7 +83,7 @@ namespace GarraRex.Core.LumiSupply
 								encoding = GetEncoding(encodingName);
 								encodingName = encoding.BodyName;
 
-								plainStr = CheckErrorCode(encoding, textEntity.EncodedData);
+								plainStr = entity.ContentTransferEncoding == "base64" ? CheckErrorCode(encoding, textEntity.EncodedData) : encoding.GetString(textEntity.Data);
 							}
 						}
 
@@ -89,7 +91,7 @@ namespace GarraRex.Core.LumiSupply
 					}
 				}
 
-				if (retStr.Equals(plainStr))
+				if (retStr.Length > 0 && retStr.Equals(plainStr))
 				{
 					mail.IsHtml = true;
 				}

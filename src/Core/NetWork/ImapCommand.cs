@@ -341,7 +341,9 @@ namespace GarraRex.Core.NetWork
                         mailObj.State.Add("Attached");
 
                     }
-                    else
+                    // A mail whose body could not be read is left untagged, so a later scan
+                    // tries it again.
+                    else if (mailBody.Mime != null)
                     {
                         string[] markArr = new string[] { "NoAttached" };
 
@@ -468,8 +470,14 @@ namespace GarraRex.Core.NetWork
             // nothing, so en-us is switched in for the call and the previous culture is put back
             // afterwards.
             Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("en-us");
-            nummail = IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup);
-            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strTemp);
+            try
+            {
+                nummail = IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strTemp);
+            }
             return nummail;
         }
 
@@ -659,6 +667,8 @@ namespace GarraRex.Core.NetWork
             EventHandler<EventArgs<IMAP_r_u>> headerFetched = new EventHandler<LumiSoft.Net.EventArgs<IMAP_r_u>>((obj, ea) =>
             {
                 IMAP_r_u_Fetch imap_ru = ea.Value as IMAP_r_u_Fetch;
+                // Other untagged responses, such as a new-mail count, carry no message.
+                if (imap_ru == null) return;
                 MailHeaderAndBody mhab = new MailHeaderAndBody();
                 mhab.Uid = imap_ru.UID.UID.ToString();
 
@@ -1501,7 +1511,9 @@ namespace GarraRex.Core.NetWork
                                         {
                                             // For this sender, the message is rebuilt by
                                             // StandardMailMessage, which replaces body with a new
-                                            // message and not only its text.
+                                            // message and not only its text. The stream was read
+                                            // to its end by the parse above.
+                                            msBuf.Position = 0;
                                             body = StandardMailMessage(msBuf);
                                             
                                         }
@@ -1679,6 +1691,7 @@ namespace GarraRex.Core.NetWork
                     try
                     {
                         IMAP_r_u_Fetch imap_ru = ea.Value as IMAP_r_u_Fetch;
+                        if (imap_ru == null) return;
 
                         if (string.IsNullOrEmpty(mhab.BodyEncode))
                         {
