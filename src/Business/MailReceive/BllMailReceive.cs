@@ -1642,7 +1642,6 @@ namespace GarraRex.Business.MailReceive
                 MemoryStream ms = new MemoryStream();
                 msg.ToStream(ms, new MIME_Encoding_EncodedWord(MIME_EncodedWordEncoding.B, Encoding.UTF8), Encoding.UTF8);
                 int c = (int)ms.Length;
-                ms.Position = 0;
 
                 for (int i = 0; i < saveCount; i++)
                 {
