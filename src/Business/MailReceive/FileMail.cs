@@ -95,8 +95,7 @@ namespace GarraRex.Business.MailReceive
         {
             try
             {
-                MailHeaderAndBody homb = FillSubMimeBodytextToContainer(folder, sMID);
-                return homb;
+                return FillSubMimeBodytextToContainer(folder, sMID);
             }
             catch (Exception ex)
             {
@@ -242,7 +241,7 @@ namespace GarraRex.Business.MailReceive
                     }
                     else if (imd[uID].Mime != null && imd[uID].Mime.BodyText != null)
                     {
-                        imd[uID].IsHtml = IsBodytextContainHtmlFlag((imd[uID].Mime.BodyText));
+                        imd[uID].IsHtml = IsBodytextContainHtmlFlag(imd[uID].Mime.BodyText);
                         imd[uID].BodyText = mm.BodyText;
 
                         imd[uID].BodyText = imd[uID].BodyText.Replace("\0", "\r\n");
@@ -337,7 +336,7 @@ namespace GarraRex.Business.MailReceive
                                 if (mimeEnity.Body is MIME_b_Text)
                                 {
                                     MIME_b_Text rtxt = mimeEnity.Body as MIME_b_Text;
-                                    if ((mimeEnity.ContentType != null && mimeEnity.ContentType.TypeWithSubtype == "text/plain"))
+                                    if (mimeEnity.ContentType != null && mimeEnity.ContentType.TypeWithSubtype == "text/plain")
                                     {
                                         encoding2 = DecodingSupply.GetEncoding("big5");//CHINESE TRADITIONAL
                                         string strMd = encoding2.GetString(rtxt.Data);
@@ -604,7 +603,6 @@ namespace GarraRex.Business.MailReceive
         /// <returns></returns>
         private bool IsMailFromAppleOnlyTxt(Mail_Message mailMessage)
         {
-            bool r = true;
             if (mailMessage != null)
             {
                 if (IsBodytextContainHtmlFlag(mailMessage.BodyText))
@@ -637,7 +635,7 @@ namespace GarraRex.Business.MailReceive
                     }
                 }
             }
-            return r;
+            return true;
         }
 
         /// <summary>
@@ -798,7 +796,6 @@ namespace GarraRex.Business.MailReceive
         /// <returns>成功返回true,失败false</returns>
         private static bool DeleteSpecifyMailCacheFile(string folderName, string mailUid)
         {
-            bool r = true;
             try
             {
                 string filePath = GetCacheFilePath(folderName);
@@ -812,7 +809,7 @@ namespace GarraRex.Business.MailReceive
             {
                 Log4Net.Log.Error("删除缓存文件时失败了，具体原因为：" + ex.Message);
             }
-            return r;
+            return true;
         }
     }
 
@@ -855,7 +852,7 @@ namespace GarraRex.Business.MailReceive
             {
             }
         }
-        #region ICacheMailDictory 成员
+        #region IMailDictory 成员
 
         /// <summary>
         /// 邮件唯一标识

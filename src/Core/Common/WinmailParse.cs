@@ -50,7 +50,6 @@ namespace GarraRex.Core.Common
                 Attachment[] attatchemnts = Mail.ParseTNEF(emlFile, false);
                 for (int filesIndex = 0; filesIndex < attatchemnts.Length; filesIndex++)
                 {
-                    Attachment att = attatchemnts[filesIndex];
                     Attachment attachment = attatchemnts[filesIndex];
 
                     WinAttatchemnt winAttatchemnt = new WinAttatchemnt();

@@ -222,8 +222,7 @@ namespace GarraRex.Core.LumiSupply
 			catch (Exception ex)
 			{
 				Log.Error("Get Encoding Error." + ex.Message);
-				// 65001 is UTF-8, the same as the default.
-				encoding = Encoding.GetEncoding(65001);
+				encoding = Encoding.UTF8;
 			}
 
 			return encoding;

@@ -28,7 +28,7 @@ namespace GarraRex.Core.NetWork
         public IMAP_Client IMAP_Client
         {
             get { return m_imapcli; }
-            set { m_imapcli = (IMAP_Client)value; }
+            set { m_imapcli = value; }
         }
 
         private string m_mailEncoding = string.Empty;
@@ -502,8 +502,7 @@ namespace GarraRex.Core.NetWork
                     searchGroup.Keys.Add(new IMAP_Search_Key_Or(new IMAP_Search_Key_Subject(asSearchedTwoSubjects[0]), new IMAP_Search_Key_Subject(asSearchedTwoSubjects[1])));
                 }
             }
-            int[] nummail = IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup);
-            return nummail;
+            return IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup);
         }
 
         /// <summary>
@@ -1230,7 +1229,7 @@ namespace GarraRex.Core.NetWork
                 {
                     if ("subject".Equals(xhe.Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        str = xhe.ValueToString().ToString();
+                        str = xhe.ValueToString();
                         nPos = str.IndexOf("?B?", StringComparison.OrdinalIgnoreCase);
                         nQPos = str.IndexOf("?Q?", StringComparison.OrdinalIgnoreCase);
 
@@ -1342,14 +1341,9 @@ namespace GarraRex.Core.NetWork
 
         private void struc(object s, EventArgs<IMAP_r_u> u)
         {
-            int pos;
             if (u.Value is LumiSoft.Net.IMAP.IMAP_r_u_Fetch)
             {
-                LumiSoft.Net.IMAP.IMAP_r_u_Fetch r = (LumiSoft.Net.IMAP.IMAP_r_u_Fetch)u.Value;
-                int num = 0;
-                num += 1;
             }
-            pos = 0;
         }
         /// <summary>
         /// 通过请求处理后台的server得到mail的body structure
@@ -1359,7 +1353,6 @@ namespace GarraRex.Core.NetWork
         private void CmdReceiveBodyStruct(bool isID, IMAP_t_SeqSet seqSet)
         {
             EventHandler<EventArgs<IMAP_r_u>> bodyStructHandler = new EventHandler<EventArgs<IMAP_r_u>>(struc);
-            MailHeaderAndBody mhab = null;
             IMAP_t_Fetch_i[] aifi = new IMAP_t_Fetch_i[]{
                 new IMAP_t_Fetch_i_Body(),
             };
@@ -1789,14 +1782,12 @@ namespace GarraRex.Core.NetWork
         {
             Encoding encode = null;            //获取郵件編碼類型GB2312，GBK,BIG5ENunicode
 
-
-            GarraRex.Core.LumiSupply.ISupply function = null;
             // HasNoParam handles mails that declare no usable charset. HTML text is preferred.
             // When no part declares an encoding, Big5 is assumed and the raw source is decoded as
             // Big5.
             if (mime.BodyHtmlText != null)
             {
-                if ((mime).ContentTransferEncoding == null)
+                if (mime.ContentTransferEncoding == null)
                 {
                     mail.BodyText = mime.BodyHtmlText;//BodyHtmlText
 
@@ -1812,8 +1803,7 @@ namespace GarraRex.Core.NetWork
                             if (entity.ContentType != null && string.IsNullOrEmpty(entity.ContentType.Param_Charset))
                             {
                                 encode = GarraRex.Core.LumiSupply.DecodingSupply.GetEncoding("big5");
-                                string strTemp = encode.GetString(body.Data);
-                                mail.BodyText = strTemp;
+                                mail.BodyText = encode.GetString(body.Data);
                             }
                             else
                             {
@@ -1851,7 +1841,6 @@ namespace GarraRex.Core.NetWork
                         if (!string.IsNullOrEmpty(mime.BodyHtmlText) && string.IsNullOrEmpty(mime.BodyText))  //针对邮箱通知带有邮件头的邮件
                         {
                             encode = GarraRex.Core.LumiSupply.DecodingSupply.GetEncoding("big5");
-                            string strTemp = encode.GetString(src);
                             storeStream.Position = 0;
                             Mail_Message msgBodyTemp = Mail_Message.ParseFromByte(src, encode);
 
@@ -1888,12 +1877,12 @@ namespace GarraRex.Core.NetWork
             }
             else
             {
-                if ((mime).ContentTransferEncoding == null)
+                if (mime.ContentTransferEncoding == null)
                 {
                     bool isMeetType = false;
                     foreach (MIME_Entity entity in mime.AllEntities)
                     {
-                        if (entity.ContentType != null && (entity.ContentType.TypeWithSubype == "text/plain" || entity.ContentType.TypeWithSubype == "text/html"))
+                        if (entity.ContentType != null && (entity.ContentType.TypeWithSubtype == "text/plain" || entity.ContentType.TypeWithSubtype == "text/html"))
 
                             if (entity.Body is MIME_b_Text)
                             {
@@ -1915,7 +1904,6 @@ namespace GarraRex.Core.NetWork
                         byte[] btArr = storeStream.ToArray();
 
                         encode = GarraRex.Core.LumiSupply.DecodingSupply.GetEncoding("big5");
-                        string code = encode.GetString(src);
 
                         storeStream.Position = 0;
                         Mail_Message msgBodyTemp = Mail_Message.ParseFromByte(src, encode);
@@ -1957,11 +1945,10 @@ namespace GarraRex.Core.NetWork
                     if (mime.BodyText == null)
                     {
                         //對額外嵌入的郵件進行轉碼
-                        if (((MIME_Message)mime).AllEntities.Length == 1)
+                        if (mime.AllEntities.Length == 1)
                         {
-                            mimeEntity = ((MIME_Message)mime).AllEntities[0];
+                            mimeEntity = mime.AllEntities[0];
 
-                            function = GarraRex.Core.LumiSupply.DecodingSupply.GetInstance();
                             encode = GarraRex.Core.LumiSupply.DecodingSupply.GetEncoding(mail.BodyEncode);
                             if ("message/partial".Equals(mimeEntity.ContentType.TypeWithSubtype,StringComparison.OrdinalIgnoreCase))
                             {
@@ -2010,7 +1997,7 @@ namespace GarraRex.Core.NetWork
         {
             string decodex = null;
             mail.Mime = mime;
-            foreach (MIME_Entity entity in ((MIME_Message)mime).AllEntities)
+            foreach (MIME_Entity entity in mime.AllEntities)
             {
                 if (entity.Body is MIME_b_Text)
                 {
@@ -2039,14 +2026,13 @@ namespace GarraRex.Core.NetWork
         private static void TiptopMail(MailHeaderAndBody mail, MemoryStream storeStream, byte[] src, Mail_Message mime)
         {
             Encoding encode = GarraRex.Core.LumiSupply.DecodingSupply.GetEncoding("big5");
-            string code = encode.GetString(src);
 
             storeStream.Position = 0;
             Mail_Message msgBodyTemp = Mail_Message.ParseFromByte(src, encode);
             // Parts that declare a transfer encoding are trusted to the parser. Otherwise the raw
             // source is read as Big5 and cut after the last "=?Big5?" line. Either way the subject
             // comes from the Big5 parse.
-            if ((mime).ContentTransferEncoding == null)
+            if (mime.ContentTransferEncoding == null)
             {
                 bool isMeetType = false;
                 foreach (MIME_Entity entity in mime.AllEntities)
@@ -2103,8 +2089,7 @@ namespace GarraRex.Core.NetWork
         {
             try
             {
-                IMAP_r[] quota = this.IMAP_Client.GetFolderQuotaRoots(path);
-                return quota;
+                return this.IMAP_Client.GetFolderQuotaRoots(path);
             }
             catch (Exception ex)
             {
@@ -2130,8 +2115,7 @@ namespace GarraRex.Core.NetWork
         {
             try
             {
-                IMAP_r_u_List[] arrIMAPFolder = this.IMAP_Client.GetFolders(null);
-                return arrIMAPFolder;
+                return this.IMAP_Client.GetFolders(null);
             }
             catch (Exception ex)
             {
@@ -2152,8 +2136,7 @@ namespace GarraRex.Core.NetWork
         {
             // This needs a selected folder. UidNext is the UID the server will give the next new
             // mail, so a larger value than before means new mail arrived.
-            long id = this.IMAP_Client.SelectedFolder.UidNext;
-            return id;
+            return this.IMAP_Client.SelectedFolder.UidNext;
         }
 
         /// <summary>
@@ -2162,8 +2145,7 @@ namespace GarraRex.Core.NetWork
         /// <returns></returns>
         public int CmdGetCurrentFolderMailTotalCount()
         {
-            int totalCount = this.IMAP_Client.SelectedFolder.MessagesCount;
-            return totalCount;
+            return this.IMAP_Client.SelectedFolder.MessagesCount;
         }
         /// <summary>
         /// 获取当前文件夹下面的未读邮件数
@@ -2178,8 +2160,7 @@ namespace GarraRex.Core.NetWork
                 // folder with no unread mail.
                 searchGroup.Keys.Add(new IMAP_Search_Key_Undraft());
                 searchGroup.Keys.Add(new IMAP_Search_Key_Unseen());
-                int[] num = this.IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup);
-                return num.Length;
+                return this.IMAP_Client.Search(true, System.Text.Encoding.UTF8, searchGroup).Length;
             }
             catch (Exception ex)
             {
@@ -2422,7 +2403,6 @@ namespace GarraRex.Core.NetWork
     
         public bool CmdStoreMail(string folder, MemoryStream stream, int count,MailSaveType saveType)
         {
-            bool isTrue = false;
             try
             {
                 // The saveType picks the initial flags: \Draft, \Seen, or none for the inbox. Any
@@ -2443,15 +2423,13 @@ namespace GarraRex.Core.NetWork
                         break;
                 }
                
-                isTrue = true;
-                return isTrue;
+                return true;
             }
             catch (Exception ex)
             {
                 Log4Net.Log.Debug("in ImapCommand.CmdStoreMail()," + ex.Message);
                 PublicMethod.NetWorkMessage();
-                isTrue = false;
-                return isTrue;
+                return false;
             }
             finally
             {
@@ -2465,13 +2443,11 @@ namespace GarraRex.Core.NetWork
         
         public bool CmdModifyMail(string folder, IMAP_t_MsgFlags flags, DateTime dt, MemoryStream stream, int count)
         {
-            bool IsSuccess = false;
             try
             {
 
                 IMAP_Client.StoreMessage(folder, flags, dt, stream, count);
-                IsSuccess = true;
-                return IsSuccess;
+                return true;
 
             }
             catch (Exception ex)
@@ -2486,7 +2462,7 @@ namespace GarraRex.Core.NetWork
                 if (stream != null)
                     stream.Dispose();
             }
-            return IsSuccess;
+            return false;
         }
 
 

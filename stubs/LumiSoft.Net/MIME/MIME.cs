@@ -73,7 +73,6 @@ namespace LumiSoft.Net.MIME
         public string Type => C.MediaType.ToLowerInvariant();
         public string SubType => C.MediaSubtype.ToLowerInvariant();
         public string TypeWithSubtype => Type + "/" + SubType;
-        public string TypeWithSubype => TypeWithSubtype;
         public string Param_Charset { get => C.Charset; set => C.Charset = value; }
         public string Param_Name { get => C.Name; set => C.Name = value; }
         public string Param_Boundary { get => C.Boundary; set => C.Boundary = value; }
