@@ -52,13 +52,9 @@ namespace GarraRex.Business
                 Console.WriteLine("登入郵件服務器");
                 ErrorLog.GetInstance("GetAttFromMail").Write("登入郵件服務器", (int)ErrorLogModules.GetAttFromMail);
 
-                string ServerIP = AppConfig.ServerIP;
-                int ServerPort = AppConfig.ServerPort;
-
-                cmdSN.CmdConnect(ServerIP, ServerPort);
-                bool b = cmdSN.CmdLogOn(AppConfig.UserName, AppConfig.PassWord);
+                cmdSN.CmdConnect(AppConfig.ServerIP, AppConfig.ServerPort);
                 // A failed login is logged and ends the run.
-                if (!b)
+                if (!cmdSN.CmdLogOn(AppConfig.UserName, AppConfig.PassWord))
                 {
                     ErrorLog.GetInstance("GetAttFromMail").Write("登入SN郵箱失敗 : " + AppConfig.UserName, (int)ErrorLogModules.GetAttFromMail);
                     cmdSN.CmdDisconnect();
@@ -361,15 +357,15 @@ namespace GarraRex.Business
         {
             // All rows of one file are written inside one transaction, so either the whole file is
             // stored or none of it.
-            using (SqlConnection SqlConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
+            using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
             {
-                SqlConnection.Open();
+                connection.Open();
 
-                using (SqlTransaction tran = SqlConnection.BeginTransaction())
+                using (SqlTransaction tran = connection.BeginTransaction())
                 {
                     // KeepIdentity only matters if the target table has an identity column; none
                     // is mapped here.
-                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(SqlConnection, SqlBulkCopyOptions.KeepIdentity, tran))
+                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(connection, SqlBulkCopyOptions.KeepIdentity, tran))
                     {
                         try
                         {
@@ -406,7 +402,7 @@ namespace GarraRex.Business
                     }
                 }
                 // Redundant with the using block, but harmless.
-                SqlConnection.Dispose();
+                connection.Dispose();
             }
         }
 

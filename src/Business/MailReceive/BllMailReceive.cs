@@ -141,20 +141,20 @@ namespace GarraRex.Business.MailReceive
 
         public static BllMailReceive copy(BllMailReceive bllMailReceive)
         {
-            BllMailReceive m_NewBllMailReceive = new BllMailReceive();
-            m_NewBllMailReceive.ServerIP = bllMailReceive.ServerIP;
-            m_NewBllMailReceive.ServerPort = bllMailReceive.ServerPort;
-            m_NewBllMailReceive.UserName = bllMailReceive.UserName;
-            m_NewBllMailReceive.PassWord = bllMailReceive.PassWord;
-            if (m_NewBllMailReceive.Connect())
+            BllMailReceive newBllMailReceive = new BllMailReceive();
+            newBllMailReceive.ServerIP = bllMailReceive.ServerIP;
+            newBllMailReceive.ServerPort = bllMailReceive.ServerPort;
+            newBllMailReceive.UserName = bllMailReceive.UserName;
+            newBllMailReceive.PassWord = bllMailReceive.PassWord;
+            if (newBllMailReceive.Connect())
             {
-                if (!m_NewBllMailReceive.Login()) { m_NewBllMailReceive.Disconnect(); throw new Exception("不能认证"); }
+                if (!newBllMailReceive.Login()) { newBllMailReceive.Disconnect(); throw new Exception("不能认证"); }
             }
             else
             {
                 throw new Exception("ip:" + bllMailReceive.ServerIP + " port: " + bllMailReceive.ServerPort + ":连接失败");
             }
-            return m_NewBllMailReceive;
+            return newBllMailReceive;
         }
         
 #region 同服务器交互函数集
@@ -239,8 +239,7 @@ namespace GarraRex.Business.MailReceive
         public string ReceiveHeadBySearchSubjects(string[] asSearchedTwoSubjects)
         {
             int[] arr = m_imapcmd.CmdSearchMail(asSearchedTwoSubjects);
-            string str = string.Join(",", Array.ConvertAll<int, string>(arr, t => t.ToString()));
-            return str;
+            return string.Join(",", Array.ConvertAll<int, string>(arr, t => t.ToString()));
         }
 
         public int[] Search(string sFolderName)
@@ -412,16 +411,16 @@ namespace GarraRex.Business.MailReceive
                     string extraHeaderStr = myHrd.ValueToString().Trim();
 
                     #region//提取被加密邮件头
-                    if (fileEncrypt.EncryptCode(fileEncrypt.EncryptTag).Equals(str_Name.ToString()))
+                    if (fileEncrypt.EncryptCode(fileEncrypt.EncryptTag).Equals(str_Name))
                     {
                         MHABMap[sMID].Encrypt = extraHeaderStr;
                     }
-                    if (fileEncrypt.EncryptCode("BanDownReadTag").Equals(str_Name.ToString()))
+                    if (fileEncrypt.EncryptCode("BanDownReadTag").Equals(str_Name))
                     {
                         MHABMap[sMID].BanDownRead = extraHeaderStr;
                     }
                     #endregion
-                    if ("MoodMark".Equals(str_Name.ToString()))
+                    if ("MoodMark".Equals(str_Name))
                     {
                         MHABMap[sMID].MoodMark = extraHeaderStr;
                     }
@@ -585,16 +584,14 @@ namespace GarraRex.Business.MailReceive
         {
             if (bodyhtml != null)
             {
-                string x = bodyhtml;
-                string html1 = System.Text.RegularExpressions.Regex.Replace(x, @"(?<=<FONT size=).+?(?=>)", "3", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html2 = System.Text.RegularExpressions.Regex.Replace(html1, @"(?<=<FONT color=#800080 ).+?(?=>)", "size=2", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html3 = System.Text.RegularExpressions.Regex.Replace(html2, @"(?<=<FONT color=#0000ff ).+?(?=>)", "size=2", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html4 = System.Text.RegularExpressions.Regex.Replace(html3, @"(?<=<FONT color=#cc3399 ).+?(?=>)", "size=3", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html5 = System.Text.RegularExpressions.Regex.Replace(html4, @"(?<=<TD width="")\d{1,3}(?=%"">)", "33", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html6 = System.Text.RegularExpressions.Regex.Replace(html5, @"(?<="" width=)\d{3}(?= height=1>)", "1", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html7 = System.Text.RegularExpressions.Regex.Replace(html6, @"(<UL>)", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                string html8 = System.Text.RegularExpressions.Regex.Replace(html7, @"(</UL>)", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                bodyhtml = html8;
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<=<FONT size=).+?(?=>)", "3", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<=<FONT color=#800080 ).+?(?=>)", "size=2", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<=<FONT color=#0000ff ).+?(?=>)", "size=2", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<=<FONT color=#cc3399 ).+?(?=>)", "size=3", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<=<TD width="")\d{1,3}(?=%"">)", "33", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(?<="" width=)\d{3}(?= height=1>)", "1", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(<UL>)", "", RegexOptions.IgnoreCase);
+                bodyhtml = Regex.Replace(bodyhtml, @"(</UL>)", "", RegexOptions.IgnoreCase);
             }
             return bodyhtml;
         }
@@ -898,21 +895,21 @@ namespace GarraRex.Business.MailReceive
         {
             try
             {
-                int lastvc = content.IndexOf("BEGIN:VEVENT");
-                int laststartindex = content.IndexOf("END:VEVENT");
+                int startIndex = content.IndexOf("BEGIN:VEVENT");
+                int endIndex = content.IndexOf("END:VEVENT");
 
-                if (lastvc == -1 || laststartindex == -1)
+                if (startIndex == -1 || endIndex == -1)
                 {
-                    lastvc = content.IndexOf("BEGIN:VCALENDAR");
-                    laststartindex = content.IndexOf("END:VCALENDAR");
+                    startIndex = content.IndexOf("BEGIN:VCALENDAR");
+                    endIndex = content.IndexOf("END:VCALENDAR");
                 }
-                if (lastvc == -1 || laststartindex == -1)
+                if (startIndex == -1 || endIndex == -1)
                 {
-                    lastvc = content.IndexOf("BEGIN:VTODO");
-                    laststartindex = content.IndexOf("END:VTODO");
+                    startIndex = content.IndexOf("BEGIN:VTODO");
+                    endIndex = content.IndexOf("END:VTODO");
                 }
 
-                string tmpContent = content.Substring(0, lastvc);
+                string tmpContent = content.Substring(0, startIndex);
 
                 string[] items = tmpContent.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
@@ -931,7 +928,7 @@ namespace GarraRex.Business.MailReceive
                 }
                 SplitMeetingInformation(id, items);
 
-                string vcStr = content.Substring(lastvc, laststartindex - lastvc + 10);
+                string vcStr = content.Substring(startIndex, endIndex - startIndex + 10);
 
                 items = vcStr.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                 for (int i = 0; i < items.Length - 1; i++)
@@ -954,51 +951,51 @@ namespace GarraRex.Business.MailReceive
                 }
                 SplitMeetingInformation(id, items);
                 string attendeeStr = string.Empty;
-                lastvc = vcStr.IndexOf("ATTENDEE;");
-                laststartindex = vcStr.IndexOf("CLASS:");
-                if (lastvc > 0)
+                startIndex = vcStr.IndexOf("ATTENDEE;");
+                endIndex = vcStr.IndexOf("CLASS:");
+                if (startIndex > 0)
                 {
                     // Without a CLASS line after them, the attendees end with the last ATTENDEE's
                     // line and its folded continuations.
-                    if (laststartindex < lastvc) laststartindex = new Regex("\r\n(?! )").Match(vcStr, vcStr.LastIndexOf("ATTENDEE;")).Index;
-                    attendeeStr = vcStr.Substring(lastvc, laststartindex - lastvc).Replace("\r\n", "").Replace("ATTENDEE;", "\r\nATTENDEE;");
+                    if (endIndex < startIndex) endIndex = new Regex("\r\n(?! )").Match(vcStr, vcStr.LastIndexOf("ATTENDEE;")).Index;
+                    attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex).Replace("\r\n", "").Replace("ATTENDEE;", "\r\nATTENDEE;");
                     items = attendeeStr.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
                     SplitMeetingInformation(id, items);
                 }
 
-                lastvc = vcStr.IndexOf("ORGANIZER;");
-                laststartindex = vcStr.IndexOf("UID:");
-                if (lastvc > 0)
+                startIndex = vcStr.IndexOf("ORGANIZER;");
+                endIndex = vcStr.IndexOf("UID:");
+                if (startIndex > 0)
                 {
-                    attendeeStr = vcStr.Substring(lastvc, laststartindex - lastvc).Replace("\r\n", "").Replace("ORGANIZER;", "\r\nORGANIZER;");
+                    attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex).Replace("\r\n", "").Replace("ORGANIZER;", "\r\nORGANIZER;");
                     items = attendeeStr.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                     SplitMeetingInformation(id, items);
                 }
 
-                lastvc = vcStr.IndexOf("DESCRIPTION;");
-                if (lastvc == -1)
+                startIndex = vcStr.IndexOf("DESCRIPTION;");
+                if (startIndex == -1)
                 {
-                    lastvc = vcStr.IndexOf("DESCRIPTION:");
+                    startIndex = vcStr.IndexOf("DESCRIPTION:");
                 }
-                laststartindex = vcStr.IndexOf("SUMMARY:");
-                if (laststartindex == -1)
+                endIndex = vcStr.IndexOf("SUMMARY:");
+                if (endIndex == -1)
                 {
-                    laststartindex = vcStr.IndexOf("SUMMARY;");
+                    endIndex = vcStr.IndexOf("SUMMARY;");
                 }
 
-                if (lastvc > 0)
+                if (startIndex > 0)
                 {
-                    attendeeStr = vcStr.Substring(lastvc, laststartindex - lastvc);
+                    attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex);
 
-                    lastvc = vcStr.IndexOf("DESCRIPTION:");
+                    startIndex = vcStr.IndexOf("DESCRIPTION:");
                     if (attendeeStr.Contains("DTEND:"))
                     {
-                        lastvc = vcStr.IndexOf("DESCRIPTION:");
-                        laststartindex = vcStr.IndexOf("DTEND:");
-                        attendeeStr = vcStr.Substring(lastvc, laststartindex - lastvc);
+                        startIndex = vcStr.IndexOf("DESCRIPTION:");
+                        endIndex = vcStr.IndexOf("DTEND:");
+                        attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex);
 
-                        lastvc = vcStr.IndexOf("DTEND:");
+                        startIndex = vcStr.IndexOf("DTEND:");
                     }
                         MHABMap[id].MeetingDescription = attendeeStr.Substring(12);
                 }
@@ -1135,7 +1132,7 @@ namespace GarraRex.Business.MailReceive
         private string GetParameterValueSplitBySgin(char sign, string id, string str)
         {
             string[] itemFlag = str.Split(new char[] { sign });
-            string dtEndValue = string.Empty;
+            string mailtoValue = string.Empty;
             if (itemFlag.Length == 2)
             {
                 switch (itemFlag[0].Trim().ToUpper())
@@ -1168,7 +1165,7 @@ namespace GarraRex.Business.MailReceive
                         MHABMap[id].MeetingDescription = itemFlag[1].Trim();
                         break;
                     case "MAILTO":
-                        dtEndValue = itemFlag[1].Trim();
+                        mailtoValue = itemFlag[1].Trim();
                         break;
                     case "SEQUENCE":
                         MHABMap[id].MeetingSequence = itemFlag[1].Trim();
@@ -1188,7 +1185,7 @@ namespace GarraRex.Business.MailReceive
                 }
 
             }
-            return dtEndValue;
+            return mailtoValue;
         }
 
         private void ProcessCommonAttment(string id, Dictionary<string, byte[]> dic, Dictionary<string, string> dicNames, MIME_Entity v)
@@ -1215,25 +1212,25 @@ namespace GarraRex.Business.MailReceive
             key = PublicMethod.GetOverlengthFileName(key, 140);
             try
             {
-                MIME_b_SinglepartBase text = v.Body as MIME_b_SinglepartBase;
-                MIME_b_MessageRfc822 v2 = v.Body as MIME_b_MessageRfc822;
+                MIME_b_SinglepartBase singlepart = v.Body as MIME_b_SinglepartBase;
+                MIME_b_MessageRfc822 rfc822 = v.Body as MIME_b_MessageRfc822;
 
-                if (text != null)
+                if (singlepart != null)
                 {
                     if (!string.IsNullOrEmpty(v.ContentID))
                     {
                         if (v.ContentID.Contains("mys_super"))
                         {
                             dic.Add(key, new byte[1]);
-                            dic[key] = ((MIME_b_SinglepartBase)v.Body).Data;
+                            dic[key] = singlepart.Data;
                             return;
 
                         }
 
-                        if (MHABMap[id].From.ToString().Contains("@partner-one.example"))
+                        if (MHABMap[id].From.Contains("@partner-one.example"))
                         {
                             dic.Add(key, new byte[1]);
-                            dic[key] = ((MIME_b_SinglepartBase)v.Body).Data;
+                            dic[key] = singlepart.Data;
                             return;
 
                         }
@@ -1244,9 +1241,9 @@ namespace GarraRex.Business.MailReceive
                         }
                     }
                     dic.Add(key, new byte[1]);
-                    dic[key] = ((MIME_b_SinglepartBase)v.Body).Data;
+                    dic[key] = singlepart.Data;
                 }
-                else if (v2 != null)
+                else if (rfc822 != null)
                 {
                     dic.Add(key, new byte[1]);
                     eml_filename = v.ContentType.Param_Name;
@@ -1258,7 +1255,7 @@ namespace GarraRex.Business.MailReceive
                         }
                         else
                         {
-                            eml_filename = ((MIME_b_MessageRfc822)v.Body).Message.Subject;
+                            eml_filename = rfc822.Message.Subject;
                         }
                         if (string.IsNullOrEmpty(eml_filename))
                         {
@@ -1272,7 +1269,7 @@ namespace GarraRex.Business.MailReceive
                     MIME_EncodedWordEncoding type = MIME_EncodedWordEncoding.NONE;
                     MIME_Encoding_EncodedWord EncoderB = new MIME_Encoding_EncodedWord(type, Encoding.UTF8);
 
-                    dic[key] = (v2.Message.ToByte(EncoderB, Encoding.UTF8));
+                    dic[key] = rfc822.Message.ToByte(EncoderB, Encoding.UTF8);
                 }
             }
             catch (Exception exp)
@@ -1290,16 +1287,16 @@ namespace GarraRex.Business.MailReceive
         /// <returns></returns>
         public Dictionary<String, MailHeaderAndBody> GetCachedMailToTable(string sSearchKey_SFR)
         {
-            var users = MHABMap.Values.Where(o => o.Sub.Contains(sSearchKey_SFR) || o.From.Contains(sSearchKey_SFR) || o.Received.Contains(sSearchKey_SFR));
-            Dictionary<string, MailHeaderAndBody> lImportantMails = new Dictionary<string, MailHeaderAndBody>();
-            foreach (MailHeaderAndBody mhab in users)
+            var matchedMails = MHABMap.Values.Where(o => o.Sub.Contains(sSearchKey_SFR) || o.From.Contains(sSearchKey_SFR) || o.Received.Contains(sSearchKey_SFR));
+            Dictionary<string, MailHeaderAndBody> lFoundMails = new Dictionary<string, MailHeaderAndBody>();
+            foreach (MailHeaderAndBody mhab in matchedMails)
             {
-                if (!lImportantMails.ContainsKey(mhab.Uid))
+                if (!lFoundMails.ContainsKey(mhab.Uid))
                 {
-                    lImportantMails.Add(mhab.Uid, mhab);
+                    lFoundMails.Add(mhab.Uid, mhab);
                 }
             }
-            return lImportantMails;
+            return lFoundMails;
         }
 
         #endregion

@@ -58,13 +58,10 @@ namespace GarraRex.Business.UIControl
                 return null;
             }
             Mail_Message message = null;
-            ISupply _supply = null;
-            _supply = DecodingSupply.GetInstance();
-            Encoding usAscii = null;
-            usAscii = DecodingSupply.GetEncoding("iso88591");
+            Encoding latin1 = DecodingSupply.GetEncoding("iso88591");
             // The bytes are decoded one char per byte (ISO-8859-1), so the raw text can be searched
             // for charset labels and 8-bit bodies come back unchanged.
-            string tdst = usAscii.GetString(src);
+            string tdst = latin1.GetString(src);
             if (tdst.IndexOf("charset=cp936", StringComparison.OrdinalIgnoreCase) != -1)
             {
                 // The CP936 labels are renamed to GB2312 before parsing.
@@ -78,7 +75,7 @@ namespace GarraRex.Business.UIControl
                            tdst.Substring(start + 9);
                     start = tdst.IndexOf("?CP936?B?", StringComparison.OrdinalIgnoreCase);
                 }
-                byte[] tsrc = usAscii.GetBytes(tdst);
+                byte[] tsrc = latin1.GetBytes(tdst);
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(tsrc);
                 message = Mail_Message.ParseFromStream(ms);
                 ms.Close();
@@ -94,7 +91,7 @@ namespace GarraRex.Business.UIControl
                            tdst.Substring(start + 9);
                     start = tdst.IndexOf("?CP936?B?", StringComparison.OrdinalIgnoreCase);
                 }
-                byte[] tsrc = usAscii.GetBytes(tdst);
+                byte[] tsrc = latin1.GetBytes(tdst);
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(tsrc);
                 message = Mail_Message.ParseFromStream(ms);
                 ms.Close();

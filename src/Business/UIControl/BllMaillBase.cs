@@ -26,8 +26,7 @@ namespace GarraRex.Business.UIControl
         /// </summary>
         public MailHeaderAndBody GetMailHeaderAndBody(string mailId)
         {
-            MailHeaderAndBody bo = StaticVariable.s_bllmrCurr.MHABMap[mailId];
-            return bo;
+            return StaticVariable.s_bllmrCurr.MHABMap[mailId];
         }
 
         /// <summary>
@@ -36,7 +35,6 @@ namespace GarraRex.Business.UIControl
         /// </summary>
         public void FillToCcBccTxtbxCtrlValueAsViewMail(MailHeaderAndBody mailTemp, AlphaBlendTextBox fromLable, TextBox toTextbx, TextBox ccTextbx, TextBox bccTextbx)
         {
-            MailHeaderAndBody mtab = mailTemp;
             fromLable.Text = "";
             toTextbx.Text = "";
             ccTextbx.Text = "";
@@ -46,35 +44,35 @@ namespace GarraRex.Business.UIControl
             {
                 bccTextbx.Text = "";
             }
-            if ((mtab != null) && (!string.IsNullOrEmpty(mtab.Received)))
+            if (mailTemp != null && !string.IsNullOrEmpty(mailTemp.Received))
             {
-                to = mtab.Received;
-                to = (new PublicMethod()).ReplaceAllDoublQuotationMarksContent(to);
+                to = mailTemp.Received;
+                to = new PublicMethod().ReplaceAllDoublQuotationMarksContent(to);
                 to = PublicMethod.ExtractMailAddressFromOuter(to);
 
                 toTextbx.Text = to;
             }
-            if ((mtab != null) && (!string.IsNullOrEmpty(mtab.From)))
+            if (mailTemp != null && !string.IsNullOrEmpty(mailTemp.From))
             {
-                string from = mtab.From;
-                from = (new PublicMethod()).ReplaceAllDoublQuotationMarksContent(from);
+                string from = mailTemp.From;
+                from = new PublicMethod().ReplaceAllDoublQuotationMarksContent(from);
                 from = PublicMethod.ExtractMailAddressFromOuter(from);
 
                 fromLable.Text = from;
             }
             // CC is shown, or MailCc when CC is empty.
-            if ((mtab != null) && ((!string.IsNullOrEmpty(mtab.CC)) || (!string.IsNullOrEmpty(mtab.MailCc))))
+            if (mailTemp != null && (!string.IsNullOrEmpty(mailTemp.CC) || !string.IsNullOrEmpty(mailTemp.MailCc)))
             {
-                cc = string.IsNullOrEmpty(mtab.CC) ? mtab.MailCc : mtab.CC;
-                cc = (new PublicMethod()).ReplaceAllDoublQuotationMarksContent(cc);
+                cc = string.IsNullOrEmpty(mailTemp.CC) ? mailTemp.MailCc : mailTemp.CC;
+                cc = new PublicMethod().ReplaceAllDoublQuotationMarksContent(cc);
                 cc = PublicMethod.ExtractMailAddressFromOuter(cc);
 
                 ccTextbx.Text = cc;
             }
-            if ((mtab != null) && (!string.IsNullOrEmpty(mtab.Bcc)) && (bccTextbx != null))
+            if (mailTemp != null && !string.IsNullOrEmpty(mailTemp.Bcc) && bccTextbx != null)
             {
-                string bcc = mtab.Bcc;
-                bcc = (new PublicMethod()).ReplaceAllDoublQuotationMarksContent(bcc);
+                string bcc = mailTemp.Bcc;
+                bcc = new PublicMethod().ReplaceAllDoublQuotationMarksContent(bcc);
                 bcc = PublicMethod.ExtractMailAddressFromOuter(bcc);
 
                 bccTextbx.Text = bcc;
@@ -98,8 +96,7 @@ namespace GarraRex.Business.UIControl
             len = lastRoot;
             string rootName = src.Substring(startRoot + 5,
                                             lastRoot - startRoot - 5);
-            string tempRootName = rootName;
-            return tempRootName;
+            return rootName;
         }
 
         public static void SetMailBodyMultipartAlternative(ref MailInfo mailInforForSave)
@@ -116,21 +113,19 @@ namespace GarraRex.Business.UIControl
 
         public static void GetNewMailMessageObj(string mailbodyContent, ref System.Net.Mail.MailMessage mailMessage)
         {
-            MailMessage message = mailMessage;
             if (mailbodyContent != null)
             {
                 AlternateView htmlView = AlternateView.CreateAlternateViewFromString(mailbodyContent, null, "text/html");
-                message.AlternateViews.Add(htmlView);
+                mailMessage.AlternateViews.Add(htmlView);
             }
         }
 
         public static void GetNewMailMessageObjAsTextFormatSend(string mailbodyContent, ref System.Net.Mail.MailMessage mailMessage)
         {
-            MailMessage message = mailMessage;
             if (mailbodyContent != null)
             {
-                AlternateView htmlView = AlternateView.CreateAlternateViewFromString(mailbodyContent, null, "text/plain");
-                message.AlternateViews.Add(htmlView);
+                AlternateView textView = AlternateView.CreateAlternateViewFromString(mailbodyContent, null, "text/plain");
+                mailMessage.AlternateViews.Add(textView);
             }
         }
 
