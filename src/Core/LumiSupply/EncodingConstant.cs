@@ -3,8 +3,7 @@ namespace GarraRex.Core.LumiSupply
     /// <summary>
     /// Windows code page numbers, each member named after its encoding name with punctuation
     /// removed so it forms a valid identifier. The values can be passed to
-    /// Encoding.GetEncoding(int). Hex and decimal literals are mixed but mean the same kind of
-    /// value, e.g. 0x1b5 is 437 and 0xfde9 is 65001.
+    /// Encoding.GetEncoding(int).
     /// </summary>
     public enum EncodingConstant
     {
@@ -13,13 +12,13 @@ namespace GarraRex.Core.LumiSupply
             IBM037 = 37,
 
 
-            IBM437 = 0x1b5,
+            IBM437 = 437,
 
 
             IBM500 = 500,
 
 
-            ASMO708 = 0x2c4,
+            ASMO708 = 708,
 
 
             DOS720 = 720,
@@ -29,22 +28,22 @@ namespace GarraRex.Core.LumiSupply
             /// Casing differs between members, so parsing a name back to a member needs a
             /// case-insensitive Enum.Parse.
             /// </summary>
-            ibm737 = 0x2e1,
+            ibm737 = 737,
 
 
-            ibm775 = 0x307,
+            ibm775 = 775,
 
 
             ibm850 = 850,
 
 
-            ibm852 = 0x354,
+            ibm852 = 852,
 
 
-            IBM855 = 0x357,
+            IBM855 = 855,
 
 
-            ibm857 = 0x359,
+            ibm857 = 857,
 
 
             IBM00858 = 858,
@@ -53,49 +52,49 @@ namespace GarraRex.Core.LumiSupply
             IBM860 = 860,
 
 
-            ibm861 = 0x35d,
+            ibm861 = 861,
 
 
-            DOS862 = 0x35e,
+            DOS862 = 862,
 
 
-            IBM863 = 0x35f,
+            IBM863 = 863,
 
 
-            IBM864 = 0x360,
+            IBM864 = 864,
 
 
-            IBM865 = 0x361,
+            IBM865 = 865,
 
 
-            cp866 = 0x362,
+            cp866 = 866,
 
 
-            ibm869 = 0x365,
+            ibm869 = 869,
 
 
             IBM870 = 870,
 
 
-            windows874 = 0x36a,
+            windows874 = 874,
 
 
-            cp875 = 0x36b,
+            cp875 = 875,
 
 
-            shiftjis = 0x3a4,
+            shiftjis = 932,
 
 
-            gb2312 = 0x3a8,
+            gb2312 = 936,
 
 
-            ksc56011987 = 0x3b5,
+            ksc56011987 = 949,
 
 
             big5 = 950,
 
 
-            IBM1026 = 0x402,
+            IBM1026 = 1026,
 
 
             IBM01047 = 1047,
@@ -134,80 +133,80 @@ namespace GarraRex.Core.LumiSupply
             /// <summary>
             /// 1200 is little-endian UTF-16; 1201 (unicodeFFFE) is the big-endian form.
             /// </summary>
-            utf16 = 0x4b0,
+            utf16 = 1200,
 
 
-            unicodeFFFE = 0x4b1,
+            unicodeFFFE = 1201,
 
 
-            windows1250 = 0x4e2,
+            windows1250 = 1250,
 
 
-            windows1251 = 0x4e3,
+            windows1251 = 1251,
 
 
 
-            Windows1252 = 0x4e4,
+            Windows1252 = 1252,
 
 
-            windows1253 = 0x4e5,
+            windows1253 = 1253,
 
 
-            windows1254 = 0x4e6,
+            windows1254 = 1254,
 
 
-            windows1255 = 0x4e7,
+            windows1255 = 1255,
 
 
-            windows1256 = 0x4e8,
+            windows1256 = 1256,
 
 
-            windows1257 = 0x4e9,
+            windows1257 = 1257,
 
 
-            windows1258 = 0x4ea,
+            windows1258 = 1258,
 
 
-            Johab = 0x551,
+            Johab = 1361,
 
 
-            macintosh = 0x2710,
+            macintosh = 10000,
 
 
-            xmacjapanese = 0x2711,
+            xmacjapanese = 10001,
 
 
-            xmacchinesetrad = 0x2712,
+            xmacchinesetrad = 10002,
 
 
-            xmackorean = 0x2713,
+            xmackorean = 10003,
 
 
-            xmacarabic = 0x2714,
+            xmacarabic = 10004,
 
 
-            xmachebrew = 0x2715,
+            xmachebrew = 10005,
 
 
-            xmacgreek = 0x2716,
+            xmacgreek = 10006,
 
 
-            xmaccyrillic = 0x2717,
+            xmaccyrillic = 10007,
 
 
-            xmacchinesesimp = 0x2718,
+            xmacchinesesimp = 10008,
 
 
-            xmacromanian = 0x271a,
+            xmacromanian = 10010,
 
 
-            xmacukrainian = 0x2721,
+            xmacukrainian = 10017,
 
 
-            xmacthai = 0x2725,
+            xmacthai = 10021,
 
 
-            xmacce = 0x272d,
+            xmacce = 10029,
 
 
             xmacicelandic = 10079,
@@ -219,19 +218,19 @@ namespace GarraRex.Core.LumiSupply
             xmaccroatian = 10082,
 
 
-            utf32 = 0x2ee0,
+            utf32 = 12000,
 
 
-            utf32BE = 0x2ee1,
+            utf32BE = 12001,
 
 
-            xChineseCNS = 0x4e20,
+            xChineseCNS = 20000,
 
 
             xcp20001 = 20001,
 
 
-            xChineseEten = 0x4e22,
+            xChineseEten = 20002,
 
 
             xcp20003 = 20003,
@@ -333,41 +332,41 @@ namespace GarraRex.Core.LumiSupply
             koi8u = 21866,
 
 
-            iso88591 = 0x6faf,
+            iso88591 = 28591,
 
 
-            iso88592 = 0x6fb0,
+            iso88592 = 28592,
 
 
-            iso88593 = 0x6fb1,
+            iso88593 = 28593,
 
 
-            iso88594 = 0x6fb2,
+            iso88594 = 28594,
 
 
-            iso88595 = 0x6fb3,
+            iso88595 = 28595,
 
 
-            iso88596 = 0x6fb4,
+            iso88596 = 28596,
 
 
 
-            iso88597 = 0x6fb5,
+            iso88597 = 28597,
 
 
-            iso88598 = 0x6fb6,
+            iso88598 = 28598,
 
 
-            iso88599 = 0x6fb7,
+            iso88599 = 28599,
 
 
-            iso885913 = 0x6fbb,
+            iso885913 = 28603,
 
 
-            iso885915 = 0x6fbd,
+            iso885915 = 28605,
 
 
-            xEuropa = 0x7149,
+            xEuropa = 29001,
 
 
             iso88598i = 38598,
@@ -386,16 +385,16 @@ namespace GarraRex.Core.LumiSupply
 
 
             /// <summary>
-            /// Both eucjp (0xcadc = 51932) and EUCJP (20932) exist; the names differ only by case
+            /// Both eucjp (51932) and EUCJP (20932) exist; the names differ only by case
             /// and the values differ, so a case-insensitive name lookup cannot tell them apart.
             /// </summary>
-            eucjp = 0xcadc,
+            eucjp = 51932,
 
 
-            EUCCN = 0xcae0,
+            EUCCN = 51936,
 
 
-            euckr = 0xcaed,
+            euckr = 51949,
 
 
             hzgb2312 = 52936,
@@ -434,9 +433,9 @@ namespace GarraRex.Core.LumiSupply
             xisciipa = 57011,
 
 
-            utf7 = 0xfde8,
+            utf7 = 65000,
 
 
-            utf8 = 0xfde9,
+            utf8 = 65001,
     }
 }
