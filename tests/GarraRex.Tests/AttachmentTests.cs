@@ -10,14 +10,14 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J12: BllMailReceive.ReceiveAttachments on mails appended to a fresh folder.</summary>
+    /// <summary>BllMailReceive.ReceiveAttachments on mails appended to a fresh folder.</summary>
     public class AttachmentTests
     {
         static readonly byte[] Pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n").Concat(Enumerable.Range(0, 256).Select(i => (byte)i)).ToArray();
         static readonly byte[] Txt = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("line one of the packed file\r\nline two\r\n", 5)));
 
         static string Head(string type) =>
-            "From: Alice <alice@example.com>\nTo: macuser@example.com\nSubject: J12\nDate: " + DateTime.UtcNow.ToString("r") +
+            "From: Alice <alice@example.com>\nTo: macuser@example.com\nSubject: Attachments\nDate: " + DateTime.UtcNow.ToString("r") +
             "\nMIME-Version: 1.0\nContent-Type: " + type + "\n\n";
 
         static string Part(string type, string more, byte[] data) =>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J13: DecodingSupply and the CP936 adjustment CmdReceiveBody runs on every body.</summary>
+    /// <summary>DecodingSupply and the CP936 adjustment CmdReceiveBody runs on every body.</summary>
     public class DecodingTests
     {
         const string Zh = "中文邮件正文", Tw = "中文郵件正文";

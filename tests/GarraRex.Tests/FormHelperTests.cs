@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J14: BllMaillBase's form helpers.</summary>
+    /// <summary>BllMaillBase's form helpers.</summary>
     public class FormHelperTests
     {
         [Fact]

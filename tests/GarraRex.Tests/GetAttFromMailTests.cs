@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J1: GetAttFromMail against the local mail server and the SQL Server stand-in.</summary>
+    /// <summary>GetAttFromMail against the local mail server and the SQL Server stand-in.</summary>
     public class GetAttFromMailTests
     {
         static readonly string[] Head = { "No", "SerialNumber", "MAC", "WirelessMAC" };

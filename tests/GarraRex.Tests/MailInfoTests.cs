@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J15: MailInfo's two copies.</summary>
+    /// <summary>MailInfo's two copies.</summary>
     public class MailInfoTests
     {
         static readonly PropertyInfo Todo = typeof(MailInfo).GetProperty("TodolistInformation", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -10,7 +10,7 @@ using static GarraRex.Tests.MailReceiveTests;
 
 namespace GarraRex.Tests
 {
-    /// <summary>The rules J5-J10 rest on: search criteria shapes, subject words, GetBody's audit split, the caches,
+    /// <summary>The rules the header, body, search, flag and store calls rest on: search criteria shapes, subject words, GetBody's audit split, the caches,
     /// the Attached/NoAttached marking and drafts' "Unseen" keyword.</summary>
     public class MailReceiveRuleTests
     {

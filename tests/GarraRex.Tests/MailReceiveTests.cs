@@ -15,7 +15,7 @@ using Xunit;
 
 namespace GarraRex.Tests
 {
-    /// <summary>J2-J11: BllMailReceive against the local mail server, each test in a fresh folder.</summary>
+    /// <summary>BllMailReceive against the local mail server, each test in a fresh folder.</summary>
     public class MailReceiveTests
     {
         internal static string Mail(string subject, string headers = "", string body = "hello", string from = "alice@example.com")
@@ -83,7 +83,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J2_ConnectLoginDisconnectCopy()
+        public void ConnectLoginDisconnectCopy()
         {
             var bll = TestServer.Login();
             Assert.True(bll.IsConnected);
@@ -101,7 +101,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J3_Folders()
+        public void Folders()
         {
             var bll = TestServer.Login();
             Assert.Contains("Drafts", bll.GetFolder());
@@ -121,7 +121,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J4_FolderFigures()
+        public void FolderFigures()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
@@ -142,7 +142,7 @@ namespace GarraRex.Tests
         [Theory]
         [InlineData("Memory")]
         [InlineData("File")]
-        public void J5_HeadersIntoTheCache(string cacheType)
+        public void HeadersIntoTheCache(string cacheType)
         {
             var bll = Login(cacheType);
             string f = TestServer.NewFolder();
@@ -186,7 +186,7 @@ namespace GarraRex.Tests
         [Theory]
         [InlineData("Memory")]
         [InlineData("File")]
-        public void J6_Body(string cacheType)
+        public void Body(string cacheType)
         {
             var bll = Login(cacheType);
             string f = TestServer.NewFolder();
@@ -217,7 +217,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J7_Search()
+        public void Search()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
@@ -234,7 +234,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J8_Flags()
+        public void SeenStatusAndFlags()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
@@ -269,7 +269,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J9_MoveCopyDelete()
+        public void MoveCopyDelete()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder(), g = TestServer.NewFolder();
@@ -288,7 +288,7 @@ namespace GarraRex.Tests
         [InlineData(MailSaveType.Draft, "\\Draft")]
         [InlineData(MailSaveType.Sended, "\\Seen")]
         [InlineData(MailSaveType.InBox, null)]
-        public void J10_SaveDraftAndMail(MailSaveType type, string flag)
+        public void SaveDraftAndMail(MailSaveType type, string flag)
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
@@ -300,7 +300,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J10_CmdModifyMail()
+        public void CmdModifyMail()
         {
             string f = TestServer.NewFolder();
             var cmd = Cmd();
@@ -316,7 +316,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J11_LocalMeetings()
+        public void LocalMeetings()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
@@ -338,7 +338,7 @@ namespace GarraRex.Tests
         }
 
         [Fact]
-        public void J11_CalendarTodoFollowUp()
+        public void CalendarTodoFollowUp()
         {
             var bll = TestServer.Login();
             string f = TestServer.NewFolder();
