@@ -988,14 +988,11 @@ namespace GarraRex.Business.MailReceive
                 {
                     attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex);
 
-                    startIndex = vcStr.IndexOf("DESCRIPTION:");
                     if (attendeeStr.Contains("DTEND:"))
                     {
                         startIndex = vcStr.IndexOf("DESCRIPTION:");
                         endIndex = vcStr.IndexOf("DTEND:");
                         attendeeStr = vcStr.Substring(startIndex, endIndex - startIndex);
-
-                        startIndex = vcStr.IndexOf("DTEND:");
                     }
                         MHABMap[id].MeetingDescription = attendeeStr.Substring(12);
                 }
